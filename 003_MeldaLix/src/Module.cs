@@ -1,0 +1,153 @@
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+
+/// <summary>
+/// Declarations of native entry points called directly, with no marshalling layer. PreserveSig
+/// keeps each signature as written, so results come back as raw ints, uints or pointers rather than
+/// exceptions. SuppressUnmanagedCodeSecurity skips the security stack walk on every call, which
+/// matters for per-image calls made many times.
+/// </summary>
+internal unsafe class Module
+{
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void _IS3Initialize(sbyte* p0);
+
+    /// <summary>
+    /// Ends use of the imaging library. It is called last, from CNSImage.Close.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void _IS3Exit();
+
+    /// <summary>
+    /// Pairs with malloc. The histogram arrays are released through this.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void free(void* p0);
+
+    /// <summary>
+    /// Pairs with GlobalAlloc. Picture buffers in CNSImage are allocated and released through this
+    /// pair.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void* GlobalFree(void* p0);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern uint _IS3CloseSource(void* p0);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern uint _IS3GetLastError();
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void* _IS3ReadImageToRGB(void* p0, uint* p1, uint* p2);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void* _IS3OpenFileSource(sbyte* p0);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void* @new(uint p0);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void delete(void* p0);
+
+    /// <summary>
+    /// Rotates the pixel buffer without reallocating it. A nonzero result means success, as used by
+    /// RotateImage.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern int _IS3QuickRotateImageInPlace(byte* p0, uint p1, uint p2, uint p3, uint p4);
+
+    /// <summary>
+    /// The first argument holds allocation flags. 0 is passed here.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void* GlobalAlloc(uint p0, uint p1);
+
+    /// <summary>
+    /// Takes source and destination buffers with their own widths, heights and strides. The last
+    /// argument is the bytes per pixel.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern int _IS3ResizeImage(byte* p0, uint p1, uint p2, uint p3, byte* p4, uint p5, uint p6, uint p7, uint p8);
+
+    /// <summary>
+    /// Every opened destination must be closed after writing so that the file is completed.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern uint _IS3CloseDest(void* p0);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern int _IS3JPGTransform(void* p0, void* p1, uint p2);
+
+    /// <summary>
+    /// Returns null when the file cannot be opened. Callers check this before writing.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void* _IS3OpenFileDest(sbyte* p0, int p1);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern int _IS3GetImageChannelHistograms(byte* p0, uint p1, uint p2, uint p3, uint p4, uint** p5);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern int _IS3GetBrightnessHistogram(byte* p0, uint p1, uint p2, uint p3, uint p4, uint* p5, uint p6);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void* malloc(uint p0);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern uint _IS3WriteTIFF(void* p0, byte* p1, uint p2, uint p3, uint p4, tagRGBQUAD* p5, uint p6, ISDPIStruct_t* p7, uint p8);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern uint _IS3WritePSD(void* p0, byte* p1, uint p2, uint p3, uint p4, tagRGBQUAD* p5, uint p6);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern uint _IS3WritePNG(void* p0, byte* p1, uint p2, uint p3, uint p4, uint p5, uint p6, tagRGBQUAD* p7, uint p8, double p9, ISDPIStruct_t* p10, uint p11);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern uint _IS3WriteJPG(void* p0, byte* p1, uint p2, uint p3, uint p4, uint p5, ISDPIStruct_t* p6, uint p7);
+
+    /// <summary>
+    /// Reads from the first buffer and writes to a separate output buffer. Zero means failure.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern int _IS3UnsharpMaskImage(byte* p0, uint p1, uint p2, uint p3, uint p4, byte* p5, uint p6, uint p7, double p8, double p9, uint p10);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern int _IS3EXIFRelease(void* p0);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern sbyte* strtok(sbyte* p0, sbyte* p1);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern int _IS3EXIFGetTagList(void* p0, void** p1, uint* p2, uint p3);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void* _IS3EXIFInitialize(void* p0, uint p1, uint p2);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void _SARAW_Exit();
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void* _SARAW_ReadRAW(void* p0, uint* p1, uint* p2, uint p3, double p4, double p5, double p6, double p7, uint p8);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern int _SARAW_SetImgSourceHooks(void* p0);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void* _IS3GetExtHook(uint p0);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern void _SARAW_Initialize(sbyte* p0);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern int DeleteObject(void* p0);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern int DeleteDC(HDC__* p0);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern int _IS3HBITMAPToRGB(HBITMAP__* p0, HDC__* p1, HPALETTE__* p2, byte* p3);
+
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
+    public static extern HDC__* CreateDCA(sbyte* p0, sbyte* p1, sbyte* p2, _devicemodeA* p3);
+}
