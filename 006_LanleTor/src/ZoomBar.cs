@@ -196,6 +196,15 @@ namespace LanleTor {
 			m_TickSpacing = (double) (this.Width - (2 * m_HandleMargin) - m_HandleWidth) / m_TickCount;
 		}
 
+		private void SetHandleRect() {
+			// Position 0 puts the handle at the left margin, TickMax at the right end.
+			m_HandleRect = new Rectangle(
+				m_HandleMargin + (int) Math.Round(m_TickPosition * m_TickSpacing),
+				m_HandleMargin,
+				m_HandleWidth,
+				this.Height - (2 * m_HandleMargin));
+		}
+
 		public int TickMax {
 			set {
 				m_TickCount = value;
