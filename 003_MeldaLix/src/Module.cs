@@ -10,18 +10,21 @@ using System.Security;
 /// </summary>
 internal unsafe class Module
 {
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void _IS3Initialize(sbyte* p0);
 
     /// <summary>
     /// Ends use of the imaging library. It is called last, from CNSImage.Close.
     /// </summary>
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void _IS3Exit();
 
     /// <summary>
     /// Pairs with malloc. The histogram arrays are released through this.
     /// </summary>
+    [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void free(void* p0);
 
@@ -29,18 +32,22 @@ internal unsafe class Module
     /// Pairs with GlobalAlloc. Picture buffers in CNSImage are allocated and released through this
     /// pair.
     /// </summary>
+    [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void* GlobalFree(void* p0);
 
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern uint _IS3CloseSource(void* p0);
 
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern uint _IS3GetLastError();
 
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void* _IS3ReadImageToRGB(void* p0, uint* p1, uint* p2);
 
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void* _IS3OpenFileSource(sbyte* p0);
 
@@ -54,12 +61,14 @@ internal unsafe class Module
     /// Rotates the pixel buffer without reallocating it. A nonzero result means success, as used by
     /// RotateImage.
     /// </summary>
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern int _IS3QuickRotateImageInPlace(byte* p0, uint p1, uint p2, uint p3, uint p4);
 
     /// <summary>
     /// The first argument holds allocation flags. 0 is passed here.
     /// </summary>
+    [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void* GlobalAlloc(uint p0, uint p1);
 
@@ -67,48 +76,60 @@ internal unsafe class Module
     /// Takes source and destination buffers with their own widths, heights and strides. The last
     /// argument is the bytes per pixel.
     /// </summary>
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern int _IS3ResizeImage(byte* p0, uint p1, uint p2, uint p3, byte* p4, uint p5, uint p6, uint p7, uint p8);
 
     /// <summary>
     /// Every opened destination must be closed after writing so that the file is completed.
     /// </summary>
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern uint _IS3CloseDest(void* p0);
 
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern int _IS3JPGTransform(void* p0, void* p1, uint p2);
 
     /// <summary>
     /// Returns null when the file cannot be opened. Callers check this before writing.
     /// </summary>
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void* _IS3OpenFileDest(sbyte* p0, int p1);
 
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern int _IS3GetImageChannelHistograms(byte* p0, uint p1, uint p2, uint p3, uint p4, uint** p5);
 
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern int _IS3GetBrightnessHistogram(byte* p0, uint p1, uint p2, uint p3, uint p4, uint* p5, uint p6);
 
+    [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void* malloc(uint p0);
 
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern uint _IS3WriteTIFF(void* p0, byte* p1, uint p2, uint p3, uint p4, tagRGBQUAD* p5, uint p6, ISDPIStruct_t* p7, uint p8);
 
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern uint _IS3WritePSD(void* p0, byte* p1, uint p2, uint p3, uint p4, tagRGBQUAD* p5, uint p6);
 
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern uint _IS3WritePNG(void* p0, byte* p1, uint p2, uint p3, uint p4, uint p5, uint p6, tagRGBQUAD* p7, uint p8, double p9, ISDPIStruct_t* p10, uint p11);
 
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern uint _IS3WriteJPG(void* p0, byte* p1, uint p2, uint p3, uint p4, uint p5, ISDPIStruct_t* p6, uint p7);
 
     /// <summary>
     /// Reads from the first buffer and writes to a separate output buffer. Zero means failure.
     /// </summary>
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern int _IS3UnsharpMaskImage(byte* p0, uint p1, uint p2, uint p3, uint p4, byte* p5, uint p6, uint p7, double p8, double p9, uint p10);
 
@@ -124,9 +145,11 @@ internal unsafe class Module
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void* _IS3EXIFInitialize(void* p0, uint p1, uint p2);
 
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void _SARAW_Exit();
 
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void* _SARAW_ReadRAW(void* p0, uint* p1, uint* p2, uint p3, double p4, double p5, double p6, double p7, uint p8);
 
@@ -136,6 +159,7 @@ internal unsafe class Module
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void* _IS3GetExtHook(uint p0);
 
+    [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void _SARAW_Initialize(sbyte* p0);
 
@@ -151,3 +175,37 @@ internal unsafe class Module
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern HDC__* CreateDCA(sbyte* p0, sbyte* p1, sbyte* p2, _devicemodeA* p3);
 }
+
+
+/// <summary>
+/// The palette entry type the writers take. Callers pass null, as the pictures are 24-bit.
+/// </summary>
+internal struct tagRGBQUAD
+{
+    public byte rgbBlue;
+    public byte rgbGreen;
+    public byte rgbRed;
+    public byte rgbReserved;
+}
+
+/// <summary>
+/// Resolution the writers may store. Callers pass null, so no resolution is written.
+/// </summary>
+internal struct ISDPIStruct_t
+{
+    public uint uXDPI;
+    public uint uYDPI;
+    public uint uDPIUnits;
+}
+
+/// <summary>
+/// Win32 handle types, seen only through pointers.
+/// </summary>
+internal struct HDC__ { public int unused; }
+internal struct HBITMAP__ { public int unused; }
+internal struct HPALETTE__ { public int unused; }
+
+/// <summary>
+/// The printer settings CreateDCA takes; only a pointer to it is declared, no field is read.
+/// </summary>
+internal struct _devicemodeA { }
