@@ -1981,7 +1981,7 @@ namespace ShotKeeper
 			
 			// Strips the last folder of the per-user application data path, so the config file
 			// lives one level up from it.
-			int i = mydocspath.LastIndexOf("\\");
+			int i = mydocspath.LastIndexOf(Path.DirectorySeparatorChar);
 			mydocspath = mydocspath.Remove(i, mydocspath.Length - i);
 		  
 			m_cfg = new ConfigManager(mydocspath + "\\ShotKeeper.Config"); 
@@ -2075,6 +2075,9 @@ namespace ShotKeeper
 		/// </summary>
 		private void Mainwin_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
+			// An expired trial exits from Form1_Load before any settings are loaded.
+			if (m_cfg == null)
+				return;
 			SaveFloatingWindows();
 			SaveCategories();  
 			SaveZoomSize();
@@ -2485,13 +2488,6 @@ namespace ShotKeeper
 				}
 				catch(Exception e22){}
 			}
-
-			try
-			{
-				m_PhotoHistogram.Clear();
-			}
-			catch(Exception e23){}			
-
 		}
 
 		/// <summary>
@@ -2723,7 +2719,7 @@ namespace ShotKeeper
 				OleDbDataReader dr = db.OpenSql("SELECT PhotoPath, PhotoFilename FROM GetPhotos WHERE (ID = "+m_LastSelectedPhotoID+")");
 				if (dr.Read())
 				{
-					Bitmap bi = new Bitmap( dr[0].ToString()+"\\"+dr[1].ToString());
+					Bitmap bi = new Bitmap( Path.Combine(dr[0].ToString(), dr[1].ToString()));
 					Clipboard.SetDataObject(bi, true);
 					bi.Dispose();
 				}
@@ -3173,7 +3169,7 @@ namespace ShotKeeper
 
 		private void menuItem20_Click()
 		{
-			System.Diagnostics.Process.Start(Application.StartupPath + "\\skhelp.htm");
+			System.Diagnostics.Process.Start(Path.Combine(Application.StartupPath, "skhelp.htm"));
 			
 		}
 

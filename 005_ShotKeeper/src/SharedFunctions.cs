@@ -286,8 +286,8 @@ namespace ShotKeeper
 			OleDbDataReader	r = db.OpenSql("SELECT PhotoFilename, PhotoPath FROM GetPhotos WHERE (ID = " + ID + ")");
 			if(r.Read())
 			{
-				// Path and filename are stored apart and joined with a backslash.
-				string	Filename = r[1].ToString() + "\\" + r[0].ToString();
+				// Path and filename are stored apart and joined with the directory separator.
+				string	Filename = Path.Combine(r[1].ToString(), r[0].ToString());
 				db.CloseReader();
 				return Filename;
 			}
@@ -402,7 +402,7 @@ namespace ShotKeeper
 				
 				// The path is read before the rows are deleted, as it cannot be looked up
 				// afterwards.
-				string	Filename = r[1].ToString() + "\\" + r[0].ToString();
+				string	Filename = Path.Combine(r[1].ToString(), r[0].ToString());
 
 				db.CloseReader();
 				db.ExecuteSql("DELETE FROM GetPhotos WHERE (ID = " + PhotoID + ")");

@@ -6,7 +6,7 @@ namespace SKPluginDefs
     /// <summary>
     /// Tells the host how many selected photos a plugin's menu items require.
     /// </summary>
-    public enum PluginPhotoNeeds { None , Single , Multible , SingleAndMultiple }
+    public enum PluginPhotoNeeds { None , Single , Multible , SingleAndMultiple , NoPhotosNeeded = None , OnePhotoSelectedNeeded = Single , MultiplePhotosSelectedNeeded = Multible , OnePhotoSelectedOrMultiple = SingleAndMultiple }
 
     public interface ISKPlugin
     {
