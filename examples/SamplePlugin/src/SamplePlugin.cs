@@ -25,6 +25,10 @@ namespace SamplePlugin
 		public ArrayList GetMenuItems()
 		{
 			ArrayList items = new ArrayList();
+			// The first item is the entry in the Plug-Ins menu; the others open from it.
+			PluginMenuItem head = new PluginMenuItem();
+			head.m_Name = "Sample Plug-In";
+			items.Add(head);
 			PluginMenuItem names = new PluginMenuItem();
 			names.m_Name = "Show File Names";
 			names.m_Id = 1;
