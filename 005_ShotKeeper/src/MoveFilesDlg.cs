@@ -656,6 +656,8 @@ namespace ShotKeeper
 				DestRoot = DestRoot.Substring(0, DestRoot.Length-1);
 
 			DestPath = DestRoot + DestPath;
+			// The catalogue gets the folder in the system's form, without doubled separators.
+			DestPath = Path.GetFullPath(DestPath.Replace('\\', Path.DirectorySeparatorChar));
 
 			// if destpath doesn't exist -> create it
 			if(!Directory.Exists(DestPath))
