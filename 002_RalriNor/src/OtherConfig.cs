@@ -27,10 +27,10 @@ namespace RalriNor
 			string parentdir = RawFilename;
 			int pos;
 			// Keeps only the raw file's parent folder name: D:\Pics\Trip\a.nef gives Trip. The
-			// path must contain a backslash or Remove throws.
-			pos = parentdir.LastIndexOf("\\");
+			// path must contain a backslash or slash or Remove throws.
+			pos = parentdir.LastIndexOfAny(new char[] {'\\', '/'});
 			parentdir = parentdir.Remove(pos,parentdir.Length-pos);
-			pos = parentdir.LastIndexOf("\\");
+			pos = parentdir.LastIndexOfAny(new char[] {'\\', '/'});
 			parentdir = parentdir.Remove(0,pos+1);
 			// A file in a drive root leaves just "D:", so no subfolder is added.
 			if (!parentdir.EndsWith(":")) RawCacheDirectory += parentdir+"\\";

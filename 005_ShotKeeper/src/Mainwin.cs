@@ -3169,7 +3169,7 @@ namespace ShotKeeper
 
 		private void menuItem20_Click()
 		{
-			System.Diagnostics.Process.Start(Path.Combine(Application.StartupPath, "skhelp.htm"));
+			System.Diagnostics.Process.Start(Application.StartupPath + "\\skhelp.htm");
 			
 		}
 

@@ -202,8 +202,9 @@ namespace ShotKeeper.Tests
 		[Fact]
 		public void RawGoesThroughTheCache()
 		{
-			// The program builds paths with '\'; under Mono this needs MONO_IOMAP=all, as the program runs.
-			string dir = TempDir(), raw = dir + "\\Pics\\a.nef";
+			// The raw file as a user picks it; the cache path is built with '\', which under Mono
+			// needs MONO_IOMAP=all, as the program runs.
+			string dir = TempDir(), raw = Path.Combine(dir, "Pics", "a.nef");
 			Directory.CreateDirectory(Path.Combine(dir, "Pics"));
 			WriteDng(raw, 32, 24);
 			ConfigManager cfg = new ConfigManager(Path.Combine(dir, "settings.xml"));

@@ -67,6 +67,8 @@ namespace ShotKeeper.Tests
 			Assert.Equal(dir + "\\Main_RawCache\\Trip\\a.jpg", cache);
 			// A file in a drive root gets no parent folder.
 			Assert.Equal(dir + "\\Main_RawCache\\b.jpg", OtherConfig.GetRawCacheFilename("D:\\b.nef", cfg));
+			// A path with the system's separator gives the same folder.
+			Assert.Equal(dir + "\\Main_RawCache\\Trip\\a.jpg", OtherConfig.GetRawCacheFilename("/pics/Trip/a.nef", cfg));
 		}
 
 		[Fact]
