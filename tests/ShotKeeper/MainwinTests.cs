@@ -12,88 +12,11 @@ using Xunit;
 
 namespace ShotKeeper.Tests
 {
-	// Mainwin started as the program starts it, on a fresh settings folder (XDG_CONFIG_HOME) and a
-	// catalogue holding one photo, with a fresh trial record.
+	// Mainwin on a catalogue holding one photo.
 	[Collection("TrialRecord")]
-	public class MainwinTests : IDisposable
+	public class MainwinTests : MainwinHost
 	{
-		readonly string m_Dir, m_OldConfigHome;
-		readonly TrialRecord m_Trial = new TrialRecord(null);
-		readonly int m_PhotoID;
-
-		public MainwinTests()
-		{
-			m_Dir = Path.Combine(Path.GetTempPath(), "skmain_" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(m_Dir);
-			m_OldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_Dir);
-			ConfigManager cfg = Settings();
-			cfg.UpdateValue("CurrentCatalog", TestCatalog.Create(m_Dir));
-			DBUtils db = new DBUtils(cfg);
-			db.Connect();
-			m_PhotoID = SharedFunctions.ImportSingleFile(db, TestCatalog.Jpeg(Path.Combine(m_Dir, "a.jpg"), 80, 40, 0, null), cfg);
-			db.Close();
-		}
-
-		public void Dispose()
-		{
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_OldConfigHome);
-			m_Trial.Dispose();
-			Directory.Delete(m_Dir, true);
-		}
-
-		// The settings file as Form1_Load names it.
-		static ConfigManager Settings()
-		{
-			return new ConfigManager(Path.GetDirectoryName(Application.UserAppDataPath) + "\\ShotKeeper.Config");
-		}
-
-		static Mainwin Start()
-		{
-			Mainwin w = new Mainwin();
-			w.Show();
-			Application.DoEvents();
-			return w;
-		}
-
-		static T Field<T>(Mainwin w, string name)
-		{
-			return (T)typeof(Mainwin).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w);
-		}
-
-		// The menu or bar entry the user clicks for an item.
-		static ToolStripItem Entry(Mainwin w, string name)
-		{
-			foreach (ToolStrip ts in Strips(w))
-			{
-				ToolStripItem f = Find(ts.Items, name);
-				if (f != null)
-					return f;
-			}
-			return null;
-		}
-
-		static ToolStripItem Find(ToolStripItemCollection items, string name)
-		{
-			foreach (ToolStripItem i in items)
-			{
-				ToolStripItem f = i.Name == name ? i : i is ToolStripMenuItem ? Find(((ToolStripMenuItem)i).DropDownItems, name) : null;
-				if (f != null)
-					return f;
-			}
-			return null;
-		}
-
-		static System.Collections.Generic.IEnumerable<ToolStrip> Strips(Control c)
-		{
-			foreach (Control x in c.Controls)
-			{
-				if (x is ToolStrip)
-					yield return (ToolStrip)x;
-				foreach (ToolStrip s in Strips(x))
-					yield return s;
-			}
-		}
+		public MainwinTests() : base(80, 40, "a.jpg") { }
 
 		static void Choose(Mainwin w, string combo, int index)
 		{
@@ -163,7 +86,7 @@ namespace ShotKeeper.Tests
 			{
 				// Selected as a click on it selects it.
 				PhotoThumbnailView view = Field<PhotoThumbnailView>(w, "photoThumbnailView1");
-				Assert.True(view.SetSelectionSinglePhoto(m_PhotoID));
+				Assert.True(view.SetSelectionSinglePhoto(m_IDs[0]));
 				typeof(PhotoThumbnailView).GetMethod("OnSelectionChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { new SelectionChangedEventArgs() });
 				string editor = Path.Combine(m_Dir, "editor.sh"), edited = Path.Combine(m_Dir, "edited.jpg");
 				File.WriteAllText(editor, "#!/bin/sh\ncp \"$1\" \"" + edited + "\"\n");

@@ -1,8 +1,14 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
 using System.Text;
+using System.Windows.Forms;
+using LanleTor;
+using RalriNor;
 
 namespace ShotKeeper.Tests
 {
@@ -63,6 +69,105 @@ namespace ShotKeeper.Tests
 				fs.Write(j, 2, j.Length - 2);
 			}
 			return file;
+		}
+	}
+
+	// Mainwin started as the program starts it, on a fresh settings folder (XDG_CONFIG_HOME) and a
+	// catalogue holding the named w x h photos, with a fresh trial record.
+	public abstract class MainwinHost : IDisposable
+	{
+		protected readonly string m_Dir;
+		protected readonly int[] m_IDs;
+		readonly string m_OldConfigHome;
+		readonly TrialRecord m_Trial = new TrialRecord(null);
+
+		protected MainwinHost(int w, int h, params string[] photos)
+		{
+			m_Dir = Path.Combine(Path.GetTempPath(), "skmain_" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(m_Dir);
+			m_OldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_Dir);
+			ConfigManager cfg = Settings();
+			cfg.UpdateValue("CurrentCatalog", TestCatalog.Create(m_Dir));
+			DBUtils db = new DBUtils(cfg);
+			db.Connect();
+			m_IDs = new int[photos.Length];
+			for (int i = 0; i < photos.Length; i++)
+				m_IDs[i] = SharedFunctions.ImportSingleFile(db, TestCatalog.Jpeg(Path.Combine(m_Dir, photos[i]), w, h, 0, null), cfg);
+			db.Close();
+		}
+
+		public void Dispose()
+		{
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_OldConfigHome);
+			m_Trial.Dispose();
+			Directory.Delete(m_Dir, true);
+		}
+
+		// The settings file as Form1_Load names it.
+		protected static ConfigManager Settings()
+		{
+			return new ConfigManager(Path.GetDirectoryName(Application.UserAppDataPath) + "\\ShotKeeper.Config");
+		}
+
+		protected static Mainwin Start()
+		{
+			Mainwin w = new Mainwin();
+			w.Show();
+			Application.DoEvents();
+			return w;
+		}
+
+		protected static T Field<T>(object o, string name)
+		{
+			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		protected static object Call(object o, string name, params object[] args)
+		{
+			return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
+		}
+
+		// The menu or bar entry the user clicks for an item.
+		protected static ToolStripItem Entry(Mainwin w, string name)
+		{
+			foreach (ToolStrip ts in Strips(w))
+			{
+				ToolStripItem f = Find(ts.Items, name);
+				if (f != null)
+					return f;
+			}
+			return null;
+		}
+
+		static ToolStripItem Find(ToolStripItemCollection items, string name)
+		{
+			foreach (ToolStripItem i in items)
+			{
+				ToolStripItem f = i.Name == name ? i : i is ToolStripMenuItem ? Find(((ToolStripMenuItem)i).DropDownItems, name) : null;
+				if (f != null)
+					return f;
+			}
+			return null;
+		}
+
+		static IEnumerable<ToolStrip> Strips(Control c)
+		{
+			foreach (Control x in c.Controls)
+			{
+				if (x is ToolStrip)
+					yield return (ToolStrip)x;
+				foreach (ToolStrip s in Strips(x))
+					yield return s;
+			}
+		}
+
+		// Selects the photos as Ctrl-clicks on them would.
+		protected static void Select(PhotoThumbnailView view, params int[] ids)
+		{
+			foreach (PhotoThumbnailView.PhotoInfo p in Field<ArrayList>(view, "m_PhotoInfos"))
+				p.m_Selected = Array.IndexOf(ids, p.m_PhotoID) >= 0;
+			Call(view, "OnSelectionChanged", new SelectionChangedEventArgs());
 		}
 	}
 }
