@@ -346,7 +346,7 @@ namespace ShotKeeper
 			else if(rotate != 0)
 				bm.RotateFlip(rotate == 90 ? RotateFlipType.Rotate90FlipNone : RotateFlipType.Rotate270FlipNone);
 
-			// The catalogue joins path and name with '\', so the name is what follows the last one.
+			// The name follows the last separator, '\' or the system's.
 			string dest = Path.Combine(textBox_destpath.Text, Path.GetFileNameWithoutExtension(file.Substring(file.LastIndexOf('\\') + 1)));
 			switch(comboBox_format.SelectedIndex)
 			{

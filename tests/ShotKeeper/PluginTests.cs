@@ -16,7 +16,7 @@ namespace ShotKeeper.Tests
 	// A plug-in from this assembly, registered for the test's run, in Mainwin started on a
 	// catalogue holding two photos.
 	[Collection("TrialRecord")]
-	public class PluginTests : IDisposable
+	public class PluginTests : MainwinHost
 	{
 		const string Key = "Software\\ShotKeeper\\Plug-Ins\\ShotKeeper.Tests";
 
@@ -38,58 +38,24 @@ namespace ShotKeeper.Tests
 			public void HandleMenuClick(int ItemId) { m_Clicks.Add(ItemId); }
 		}
 
-		readonly string m_Dir, m_OldConfigHome;
-		readonly TrialRecord m_Trial = new TrialRecord(null);
-		readonly int[] m_IDs = new int[2];
-
-		public PluginTests()
+		public PluginTests() : base(80, 40, "p0.jpg", "p1.jpg")
 		{
-			m_Dir = Path.Combine(Path.GetTempPath(), "skplug_" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(m_Dir);
-			m_OldConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_Dir);
-			ConfigManager cfg = new ConfigManager(Path.GetDirectoryName(Application.UserAppDataPath) + "\\ShotKeeper.Config");
-			cfg.UpdateValue("CurrentCatalog", TestCatalog.Create(m_Dir));
-			DBUtils db = new DBUtils(cfg);
-			db.Connect();
-			for (int i = 0; i < 2; i++)
-				m_IDs[i] = SharedFunctions.ImportSingleFile(db, TestCatalog.Jpeg(Path.Combine(m_Dir, "p" + i + ".jpg"), 80, 40, 0, null), cfg);
-			db.Close();
 			using (RegistryKey k = Registry.LocalMachine.CreateSubKey(Key))
 				k.SetValue("ClassName", typeof(TestPlugin).FullName);
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			Registry.LocalMachine.DeleteSubKey(Key, false);
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_OldConfigHome);
-			m_Trial.Dispose();
-			Directory.Delete(m_Dir, true);
-		}
-
-		static object Call(object o, string name, params object[] args)
-		{
-			return o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
-		}
-
-		// Selects none, one or both photos as clicks (shift for both) would.
-		void Select(PhotoThumbnailView view, int count)
-		{
-			view.SetSelectionSinglePhoto(count == 0 ? -1 : m_IDs[0]);
-			if (count == 2)
-				Call(view, "HandleShiftSelection", 1 - (int)typeof(PhotoThumbnailView).GetField("m_LastSelectedIndex", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view));
-			Call(view, "OnSelectionChanged", new SelectionChangedEventArgs());
+			base.Dispose();
 		}
 
 		[Fact]
 		public void RegisteredPlugin_GetsMenuItem_EnabledBySelection_ClickAndCallbacks()
 		{
-			using (Mainwin w = new Mainwin())
+			using (Mainwin w = Start())
 			{
-				w.Show();
-				Application.DoEvents();
-				Func<string, object> field = n => typeof(Mainwin).GetField(n, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(w);
-				ButtonItem menu = (ButtonItem)((DotNetBarManager)field("dotNetBarManager1")).GetItem("item_plugins");
+				ButtonItem menu = (ButtonItem)Field<DotNetBarManager>(w, "dotNetBarManager1").GetItem("item_plugins");
 				ButtonItem item = null;
 				foreach (ButtonItem b in menu.SubItems)
 					if (b.Text == "Test Plug-In")
@@ -98,10 +64,10 @@ namespace ShotKeeper.Tests
 				TestPlugin plug = TestPlugin.Last;
 				Assert.Same(w, plug.m_App);
 
-				PhotoThumbnailView view = (PhotoThumbnailView)field("photoThumbnailView1");
+				PhotoThumbnailView view = Field<PhotoThumbnailView>(w, "photoThumbnailView1");
 				foreach (int n in new int[] { 1, 2, 0 })
 				{
-					Select(view, n);
+					Select(view, n == 0 ? new int[0] : n == 1 ? new int[] { m_IDs[0] } : m_IDs);
 					Assert.Equal(n > 1, item.Enabled);
 					if (n == 2)
 					{

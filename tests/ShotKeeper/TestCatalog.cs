@@ -97,7 +97,7 @@ namespace ShotKeeper.Tests
 			db.Close();
 		}
 
-		public void Dispose()
+		public virtual void Dispose()
 		{
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", m_OldConfigHome);
 			m_Trial.Dispose();
