@@ -440,7 +440,6 @@ namespace ShotKeeper
 			// 
 			// button_ok
 			// 
-			this.button_ok.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.button_ok.FlatStyle = System.Windows.Forms.FlatStyle.System;
 			this.button_ok.Location = new System.Drawing.Point(320, 264);
 			this.button_ok.Name = "button_ok";

@@ -232,5 +232,49 @@ namespace ShotKeeper.Tests
 			Assert.Equal("Painter", m_cfg.GetString("SecEditorname0"));
 			Assert.Equal("paint.exe", m_cfg.GetString("SecEditorFilename0"));
 		}
+
+		// Shown as Tools > Options shows it: OK with a missing edited-files folder shows the error
+		// and keeps the dialog open with its entries; a valid OK then closes and stores them.
+		[Fact]
+		public void OptionsStayOpenAfterMissingEditedFolder()
+		{
+			OptionsDlg dlg = new OptionsDlg();
+			dlg.SetCfg(m_cfg);
+			TextBox folder = (TextBox)Field(dlg, "textBox_editedfolder");
+			Button ok = (Button)Field(dlg, "button_ok");
+			bool openAfterError = false;
+			int step = 0;
+			// One timer answers the error message, the other works the dialog.
+			Timer t = new Timer(), answer = new Timer();
+			t.Interval = answer.Interval = 100;
+			answer.Tick += delegate
+			{
+				foreach (Form f in new ArrayList(Application.OpenForms))
+					if (f != dlg && f.Modal)
+						f.Close();
+			};
+			t.Tick += delegate
+			{
+				if (step++ == 0)
+				{
+					folder.Text = Path.Combine(m_Dir, "missing");
+					ok.PerformClick();
+				}
+				else
+				{
+					openAfterError = dlg.Visible && folder.Text == Path.Combine(m_Dir, "missing") && m_cfg.GetString("EditedFilesFolder", "") == "";
+					folder.Text = m_Dir;
+					ok.PerformClick();
+				}
+			};
+			answer.Start();
+			t.Start();
+			DialogResult rc = dlg.ShowDialog();
+			t.Dispose();
+			answer.Dispose();
+			Assert.True(openAfterError);
+			Assert.Equal(DialogResult.OK, rc);
+			Assert.Equal(m_Dir, m_cfg.GetString("EditedFilesFolder", ""));
+		}
 	}
 }
