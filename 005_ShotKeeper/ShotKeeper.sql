@@ -45,9 +45,11 @@ CREATE TABLE PhotoLinks (
 	Photo2ID INTEGER
 );
 
+-- One row per group and photo; connecting a photo to its group again keeps the one row.
 CREATE TABLE PhotoLinkGroups (
 	GroupID INTEGER,
-	PhotoID INTEGER
+	PhotoID INTEGER,
+	UNIQUE (GroupID, PhotoID) ON CONFLICT IGNORE
 );
 CREATE INDEX PhotoLinksii ON PhotoLinkGroups (GroupID, PhotoID);
 

@@ -842,6 +842,9 @@ namespace ShotKeeper
 					else
 						sql += " ";
 
+					// The category conditions are bracketed together, so a rating condition
+					// joined with AND applies to all of them.
+					sql += "(";
 					foreach(object key in m_CheckedCategories.Keys)
 					{
 						// The category whose tag is 1 matches photos that have no binding at all.
@@ -851,9 +854,10 @@ namespace ShotKeeper
 						else
 							sql += " (CategoryID = "+key+") OR";
 					}
-					// Drops the trailing " OR" (3 characters). For example, " (CategoryID = 4) OR
-					// (CategoryID = 9) OR" becomes " (CategoryID = 4) OR (CategoryID = 9)".
-					sql = sql.Remove(sql.Length -3,3);
+					// Drops the trailing " OR" (3 characters) and closes the bracket. For example,
+					// "( (CategoryID = 4) OR (CategoryID = 9) OR" becomes
+					// "( (CategoryID = 4) OR (CategoryID = 9))".
+					sql = sql.Remove(sql.Length -3,3) + ")";
 				}
 
 				// add rating where clause
@@ -899,7 +903,10 @@ namespace ShotKeeper
 				if (m_CheckedCategories.Count>1)
 				{
 					if (radioButton2.Checked)
+					{
 						sql += " HAVING count(categoryID)>=" + m_CheckedCategories.Count + "";
+						extraQueryAdded = true;
+					}
 				}
 				
 
@@ -908,7 +915,7 @@ namespace ShotKeeper
 				if (m_SearchStr!="")
 				{
 					if (extraQueryAdded)
-						sql += " "+m_SearchStr;
+						sql += " AND "+m_SearchStr;
 					else
 						sql += " HAVING "+m_SearchStr;  
 				}
@@ -1021,8 +1028,8 @@ namespace ShotKeeper
 
 			int scount = m_cfg.GetInt("SecEditorCount", 0);
 
-			// The menu is only enabled here. SelectionChanged disables it again when the selection
-			// is not a single photo.
+			// SelectionChanged disables the menu again when the selection is not a single photo and
+			// enables it for a single photo.
 			if (scount > 0)
 				menu1.Enabled = true;
 
@@ -1384,6 +1391,8 @@ namespace ShotKeeper
 					// As a subcategory, the selected node's ID becomes CategoryParent.
 					n = treeView1.SelectedNode.Nodes.Add(ncat.textBox1.Text);
 					treeView1.SelectedNode.Expand();
+					// The parent now has children and cannot be deleted, as treeView1_AfterSelect rules.
+					item_2733.Enabled = false;
 					pid = Convert.ToInt32(treeView1.SelectedNode.Tag);
 				}
 				else
@@ -1846,7 +1855,8 @@ namespace ShotKeeper
 				// add photos to this group
 				foreach(int id in sel)
 				{
-					// Photos already in the group get another row for the same group.
+					// A photo already in the group keeps its one row: the catalogue ignores the
+					// repeated insert.
 					db.ExecuteSql("INSERT INTO PhotoLinkGroups (GroupID, PhotoID) VALUES ("+groupid+", "+id+")");
 				}
 				
@@ -2412,6 +2422,7 @@ namespace ShotKeeper
 				dotNetBarManager1.GetItem("item_723").Enabled = true;
 				dotNetBarManager1.GetItem("item_648").Enabled = true;
 				dotNetBarManager1.GetItem("item_1420", true).Enabled = true;
+				dotNetBarManager1.GetItem("item_1431", true).Enabled = m_cfg.GetInt("SecEditorCount", 0) > 0;
 				dotNetBarManager1.GetItem("item_1317").Enabled = true; 
 				dotNetBarManager1.GetItem("item_1318").Enabled = true; 
 				item_2921.Enabled = false;
@@ -3204,6 +3215,8 @@ namespace ShotKeeper
 			int id = photoListbox1.SelectedPid;
 			if (!photoThumbnailView1.SetSelectionSinglePhoto(id))
 				MessageBox.Show(this, "Photo not avaliable in selected group(s)", "Select Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+			else
+				m_LastSelectedPhotoID = id;
 		}
 
 		/// <summary>

@@ -80,7 +80,8 @@ namespace ShotKeeper
 						NewGroupID = 1;
 				}
 
-				// If the original already had a group this adds a second row for it in that group.
+				// If the original already had a group it keeps its one row there: the catalogue
+				// ignores the repeated insert.
 				db.ExecuteSql("INSERT INTO PhotoLinkGroups (GroupID, PhotoID) VALUES (" + NewGroupID + ", " + OriginalPhotoID + ")");
 				db.ExecuteSql("INSERT INTO PhotoLinkGroups (GroupID, PhotoID) VALUES (" + NewGroupID + ", " + NewPhotoID + ")");
 				

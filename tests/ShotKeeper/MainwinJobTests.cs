@@ -1,10 +1,12 @@
 using System;
 using System.Collections;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using DevComponents.DotNetBar;
 using LanleTor;
+using RalriNor;
 using Xunit;
 
 namespace ShotKeeper.Tests
@@ -98,6 +100,8 @@ namespace ShotKeeper.Tests
 			tree.SelectedNode = top;
 			TreeNode sub = NewCategory(w, "Alps", true);
 			Assert.Equal("Alps", sub.Text);
+			// Its parent now has a child and cannot be deleted.
+			Assert.False(Shown(w, "item_2733").Enabled);
 			Assert.Same(top, sub.Parent);
 			int id = Convert.ToInt32(sub.Tag);
 			Assert.Equal(Convert.ToInt32(top.Tag), Int("SELECT CategoryParent FROM GetCategories WHERE ID = " + id));
@@ -119,6 +123,53 @@ namespace ShotKeeper.Tests
 			w.Close();
 			Assert.Equal(0, Int("SELECT CategoryParent FROM GetCategories WHERE ID = " + id));
 			Assert.True(Int("SELECT SortOrder FROM GetCategories WHERE ID = " + id) > Int("SELECT SortOrder FROM GetCategories WHERE ID = " + top.Tag));
+		}
+
+		// Red is rated 3 and in A and B, blue is in A only.
+		[Fact]
+		public void TwoCheckedCategories_RatingFilterAndSearchInAll()
+		{
+			DBUtils db = new DBUtils(Settings());
+			db.Connect();
+			int a = db.InsertSql("INSERT INTO GetCategories (CategoryName, CategoryParent, Expanded) VALUES ('A', 0, 0)");
+			int b = db.InsertSql("INSERT INTO GetCategories (CategoryName, CategoryParent, Expanded) VALUES ('B', 0, 0)");
+			db.ExecuteSql("INSERT INTO GetCategoryBindings (CategoryID, PhotoID) VALUES (" + a + ", " + m_IDs[0] + "), (" + b + ", " + m_IDs[0] + "), (" + a + ", " + m_IDs[1] + ")");
+			SharedFunctions.UpdatePhotoRating(db, m_IDs[0], 3);
+			db.Close();
+			using (Mainwin w = Start())
+			{
+				PhotoThumbnailView v = Field<PhotoThumbnailView>(w, "photoThumbnailView1");
+				foreach (TreeNode n in Field<TreeView>(w, "treeView1").Nodes)
+					n.Checked = n.Text == "A" || n.Text == "B";
+				Assert.Equal(2, v.CurrentPhotoCount);
+				((ToolStripComboBox)Entry(w, "item_987")).SelectedIndex = 1;
+				((ToolStripComboBox)Entry(w, "item_1800")).SelectedIndex = 3;
+				Assert.Equal(new ArrayList { m_IDs[0] }, v.PhotoIDsList);
+
+				((ToolStripComboBox)Entry(w, "item_987")).SelectedIndex = 0;
+				Field<RadioButton>(w, "radioButton2").Checked = true;
+				Shown(w, "buttonItem3").PerformClick();
+				Field<TextBox>(w, "textBox1").Text = ".jpg";
+				Field<Button>(w, "button4").PerformClick();
+				Assert.Equal(new ArrayList { m_IDs[0] }, v.PhotoIDsList);
+			}
+		}
+
+		// Edit With, for the secondary editors, is enabled whenever one photo is selected.
+		[Fact]
+		public void EditWith_EnabledForOnePhoto()
+		{
+			Settings().UpdateValue("SecEditorCount", 1);
+			Settings().UpdateValue("SecEditorname0", "Viewer");
+			using (Mainwin w = Start())
+			{
+				PhotoThumbnailView v = Field<PhotoThumbnailView>(w, "photoThumbnailView1");
+				BaseItem editWith = Field<DotNetBarManager>(w, "dotNetBarManager1").GetItem("item_1431", true);
+				Select(v, m_IDs);
+				Assert.False(editWith.Enabled);
+				Select(v, m_IDs[0]);
+				Assert.True(editWith.Enabled);
+			}
 		}
 
 		[Fact]
@@ -147,9 +198,24 @@ namespace ShotKeeper.Tests
 				Shown(w, "buttonItem2").PerformClick();
 				Select(v, m_IDs);
 				Click(Shown(w, "item_2921"));
+				// Connected again: each photo keeps its one row.
+				Click(Shown(w, "item_2921"));
 				Assert.Equal(2, Int("SELECT COUNT(*) FROM PhotoLinkGroups WHERE GroupID = (SELECT GroupID FROM PhotoLinkGroups WHERE PhotoID = " + m_IDs[0] + ")"));
 				Select(v, m_IDs[0]);
 				Assert.Equal(2, list.Items.Count);
+
+				// A double-click on the connected photo selects it for the photo actions.
+				list.SelectedIndex = 1;
+				Assert.Equal(m_IDs[1], list.SelectedPid);
+				Call(list, "OnDoubleClick", EventArgs.Empty);
+				string editor = Path.Combine(m_Dir, "editor.sh"), edited = Path.Combine(m_Dir, "edited.txt");
+				File.WriteAllText(editor, "#!/bin/sh\necho \"$1\" > \"" + edited + "\"\n");
+				Process.Start("chmod", "+x " + editor).WaitForExit();
+				Field<ConfigManager>(w, "m_cfg").UpdateValue("UserEditor", editor);
+				Click(Entry(w, "item_647"));
+				for (int i = 0; i < 50 && !File.Exists(edited); i++)
+					System.Threading.Thread.Sleep(100);
+				Assert.EndsWith("blue.jpg\n", File.ReadAllText(edited));
 				list.SelectedIndex = 1;
 				Click(Shown(w, "item_2922"));
 				Assert.Equal(0, Int("SELECT COUNT(*) FROM PhotoLinkGroups"));
