@@ -92,13 +92,13 @@ namespace RalriNor
 				dsDataSet.DataSetName = "Application";
 				
 				try {
-					// The view is only set up if the new file can be written; if saving fails, the
-					// view stays null and later lookups throw.
-					saveData();
+					// The view is set up before the new file is written, so lookups work on the
+					// empty table even if saving fails.
 					dvDataView = dsDataSet.Tables[0].DefaultView;
 					dvDataView.AllowEdit = true;
 					dvDataView.AllowDelete = true;
 					dvDataView.AllowNew = true;
+					saveData();
 				} catch (Exception z) {
 					MessageBox.Show(z.Message);
 				}

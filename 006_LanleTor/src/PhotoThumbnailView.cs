@@ -81,6 +81,11 @@ namespace LanleTor
 				{
 					components.Dispose();
 				}
+				// The timer is not in components, so it is stopped and released here.
+				timer1.Dispose();
+				m_DetailsFont.Dispose();
+				if(m_StringFormat != null)
+					m_StringFormat.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -220,6 +225,7 @@ namespace LanleTor
 						photonumber++;
 					}
 				}
+				pen.Dispose();
 			}
 				
 			catch (System.Exception)
@@ -319,19 +325,16 @@ namespace LanleTor
 		{
 			try
 			{
-				// Ceiling makes cell numbers 1-based, so a click exactly on the left or top edge
-				// (0) gives cell 0 and is mapped to the photo one before. Example: X 130 in
-				// 104-pixel cells gives column 2.
-				int cellxnumber = (int)Math.Ceiling((Double)pos.X / (Double)m_PlaceholderSize.Width);
+				// Cell numbers are 1-based: a cell's first pixel column or row belongs to it.
+				// Example: X 130 in 104-pixel cells gives column 2, and X 104 too.
+				int cellxnumber = pos.X / m_PlaceholderSize.Width + 1;
 				if (cellxnumber > m_HorzPhotoCount)
 					return -1;
 	
-				int cellynumber = (int)Math.Ceiling((Double)pos.Y / (Double)m_PlaceholderSize.Height);
+				int cellynumber = pos.Y / m_PlaceholderSize.Height + 1;
 				System.Diagnostics.Trace.WriteLine("clicked x: " + cellxnumber);
 				System.Diagnostics.Trace.WriteLine("clicked y: " + cellynumber);
-				// Rows below the last photo fail the Count check and return -1. An edge click at
-				// the top-left of the first row can give a negative index, which callers treat as
-				// a click outside any photo.
+				// Rows below the last photo fail the Count check and return -1.
 				int photonumber = m_TopPhotoIndex + (cellxnumber - 1) + ((cellynumber - 1) * m_HorzPhotoCount);		
 		
 				if (photonumber < m_PhotoInfos.Count)
@@ -461,6 +464,7 @@ namespace LanleTor
 		public void ClearPhotolist()
 		{			
 			this.m_PhotoInfos.Clear();
+			this.m_LastSelectedIndex = -1;
 			// Setting Value raises ValueChanged, which runs HandleScrolling and UpdateView before
 			// the explicit call.
 			this.vScrollBar1.Value = this.vScrollBar1.Minimum;
@@ -571,10 +575,11 @@ namespace LanleTor
 		//Handle shift selection of photos
 		private void HandleShiftSelection(int SelIndex)
 		{
-			//There is no photo selection
+			//There is no photo selection: this photo becomes the anchor of the next range
 			if (this.m_LastSelectedIndex == -1)
 			{
 				((PhotoInfo)this.m_PhotoInfos[SelIndex]).m_Selected = true;
+				this.m_LastSelectedIndex = SelIndex;
 				return;
 			}
 

@@ -77,7 +77,7 @@ namespace LanleTor {
 
 
 		protected override void OnMouseMove(MouseEventArgs e) {
-
+			base.OnMouseMove(e);
 
 
 			if(m_MouseDown) {
@@ -110,6 +110,7 @@ namespace LanleTor {
 		}
 
 		protected override void OnMouseDown(MouseEventArgs e) {
+			base.OnMouseDown(e);
 			// A drag starts only when the press lands on the handle.
 			if(m_HandleRect.Contains(e.X, e.Y)) {
 				m_MouseDown = true;
@@ -118,10 +119,12 @@ namespace LanleTor {
 		}
 
 		protected override void OnMouseUp(MouseEventArgs e) {
+			base.OnMouseUp(e);
 			m_MouseDown = false;
 		}
 
 		protected override void OnMouseLeave(EventArgs e) {
+			base.OnMouseLeave(e);
 			// Leaving the control ends the drag, so a drag cannot resume without a new press.
 			m_MouseDown = false;
 			m_MouseOverHandle = false;
@@ -139,6 +142,7 @@ namespace LanleTor {
 			g.SmoothingMode = SmoothingMode.AntiAlias;
 			g.FillPath(Brushes.Black, gp);
 			g.SmoothingMode = SmoothingMode.None;
+			gp.Dispose();
 		}
 
 		private void DrawHandle(Graphics g) {
@@ -147,10 +151,11 @@ namespace LanleTor {
 			SetHandleRect();
 
 			if (m_MouseOverHandle == true) {
-				g.FillRectangle(
-					new SolidBrush(Color.FromArgb(255, 215, 156)),
-					m_HandleRect
-					);
+				using (SolidBrush Hover = new SolidBrush(Color.FromArgb(255, 215, 156)))
+					g.FillRectangle(
+						Hover,
+						m_HandleRect
+						);
 			} else g.FillRectangle(SystemBrushes.Control, m_HandleRect);
 
 			Pen Light = new Pen(SystemColors.ControlLightLight, 1.0f);
@@ -176,7 +181,8 @@ namespace LanleTor {
 				m_HandleMargin,
 				m_HandleRect.X + m_HandleWidth - 1,
 				this.Height - (2 * m_HandleMargin));
-
+			Light.Dispose();
+			Dark.Dispose();
 		}
 
 		protected override void OnPaint(PaintEventArgs pe) {

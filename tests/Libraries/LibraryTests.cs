@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Drawing;
+using System.Reflection;
 using System.IO;
 using RalriNor;
 using Xunit;
@@ -34,6 +36,23 @@ namespace ShotKeeper.Tests
 			Assert.Equal(0, again.GetInt("Text", 7));
 			Assert.True(again.RemoveValue("Text"));
 			Assert.False(again.RemoveValue("Text"));
+		}
+
+		// A settings file that can't be written: its error is shown, and the values still work.
+		[Fact]
+		public void ConfigManagerWorksWhenItsFileCannotBeWritten()
+		{
+			string file = Path.Combine(TempDir(), "missing", "settings.xml");
+			ConfigManager cfg = null;
+			ArrayList shown = TestCatalog.Answer(System.Windows.Forms.DialogResult.OK, delegate
+			{
+				cfg = new ConfigManager(file);
+				Assert.Equal("x", cfg.GetString("Missing", "x"));
+				cfg.UpdateValue("Key", "v");
+				Assert.Equal("v", cfg.GetString("Key"));
+			});
+			Assert.NotEmpty(shown);
+			Assert.False(File.Exists(file));
 		}
 
 		[Fact]
@@ -72,7 +91,7 @@ namespace ShotKeeper.Tests
 		}
 
 		[Fact]
-		public void ZoomBarClampsPosition()
+		public void ZoomBarClampsPosition_AndRaisesMouseEvents()
 		{
 			LanleTor.ZoomBar bar = new LanleTor.ZoomBar();
 			int raised = -1;
@@ -82,14 +101,22 @@ namespace ShotKeeper.Tests
 			Assert.Equal(100, raised);
 			bar.TickPosition = -3;
 			Assert.Equal(0, raised);
+
+			string events = "";
+			bar.MouseDown += (s, e) => events += "down ";
+			bar.MouseMove += (s, e) => events += "move ";
+			bar.MouseUp += (s, e) => events += "up";
+			System.Windows.Forms.MouseEventArgs at = new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, 3, 3, 0);
+			foreach (string on in new[] { "OnMouseDown", "OnMouseMove", "OnMouseUp" })
+				typeof(LanleTor.ZoomBar).GetMethod(on, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(bar, new object[] { at });
+			Assert.Equal("down move up", events);
 		}
 
-		[Fact]
-		public void ThumbnailViewSelectionOrdersPhotoIDs()
+		static LanleTor.PhotoThumbnailView ThumbnailView(params int[] ids)
 		{
 			LanleTor.PhotoThumbnailView view = new LanleTor.PhotoThumbnailView();
 			view.Size = new Size(400, 300);
-			foreach (int id in new int[] { 5, 7, 9 })
+			foreach (int id in ids)
 			{
 				LanleTor.PhotoThumbnailView.PhotoInfo pi = new LanleTor.PhotoThumbnailView.PhotoInfo();
 				pi.m_PhotoID = id;
@@ -98,11 +125,48 @@ namespace ShotKeeper.Tests
 				view.AddPhoto(pi, false);
 			}
 			view.UpdateView(true);
+			return view;
+		}
+
+		[Fact]
+		public void ThumbnailViewSelectionOrdersPhotoIDs()
+		{
+			LanleTor.PhotoThumbnailView view = ThumbnailView(5, 7, 9);
 			Assert.True(view.SetSelectionSinglePhoto(7));
 			Assert.False(view.SetSelectionSinglePhoto(8));
 			Assert.True(view.SetSelectionSinglePhoto(7));
 			Assert.Equal(new object[] { 7 }, view.GetSelectedItemIDs.ToArray());
 			Assert.Equal(new object[] { 7, 9, 5 }, view.PhotoIDsList.ToArray());
+		}
+
+		// A click on a cell's first pixel column picks that cell's photo.
+		[Fact]
+		public void ThumbnailViewClickOnCellEdgeSelectsItsPhoto()
+		{
+			LanleTor.PhotoThumbnailView view = ThumbnailView(5, 7, 9);
+			int cell = view.CurrentThumbnailSize + 4;
+			typeof(LanleTor.PhotoThumbnailView).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view,
+				new object[] { new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, cell, 0, 0) });
+			Assert.Equal(new object[] { 7 }, view.GetSelectedItemIDs.ToArray());
+		}
+
+		// Shift-clicks: the first with nothing selected sets the anchor, and a cleared list has none.
+		[Fact]
+		public void ThumbnailViewShiftSelectsFromTheAnchor()
+		{
+			LanleTor.PhotoThumbnailView view = ThumbnailView(1, 2, 3, 4, 5);
+			MethodInfo shift = typeof(LanleTor.PhotoThumbnailView).GetMethod("HandleShiftSelection", BindingFlags.NonPublic | BindingFlags.Instance);
+			shift.Invoke(view, new object[] { 1 });
+			shift.Invoke(view, new object[] { 3 });
+			Assert.Equal(new object[] { 2, 3, 4 }, view.GetSelectedItemIDs.ToArray());
+
+			Assert.True(view.SetSelectionSinglePhoto(5));
+			view.ClearPhotolist();
+			LanleTor.PhotoThumbnailView.PhotoInfo pi = new LanleTor.PhotoThumbnailView.PhotoInfo();
+			pi.m_PhotoID = 8;
+			view.AddPhoto(pi, false);
+			shift.Invoke(view, new object[] { 0 });
+			Assert.Equal(new object[] { 8 }, view.GetSelectedItemIDs.ToArray());
 		}
 
 		[Fact]

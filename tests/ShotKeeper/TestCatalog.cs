@@ -70,6 +70,28 @@ namespace ShotKeeper.Tests
 			}
 			return file;
 		}
+
+		// Runs action while a timer gives every modal window it opens, message boxes too, the
+		// answer; returns their titles, marked where a window is not on the caller's thread.
+		public static ArrayList Answer(DialogResult answer, Action action)
+		{
+			ArrayList titles = new ArrayList();
+			Timer t = new Timer();
+			t.Interval = 50;
+			t.Tick += delegate
+			{
+				foreach (Form f in new ArrayList(Application.OpenForms))
+					if (f.Modal)
+					{
+						titles.Add((f.InvokeRequired ? "other thread: " : "") + f.Text);
+						f.DialogResult = answer;
+					}
+			};
+			t.Start();
+			action();
+			t.Dispose();
+			return titles;
+		}
 	}
 
 	// Mainwin started as the program starts it, on a fresh settings folder (XDG_CONFIG_HOME) and a
