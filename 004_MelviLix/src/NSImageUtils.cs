@@ -12,8 +12,8 @@ namespace MelviLix
         }
  
         /// <summary>
-        /// Any failure, including a missing encoder or a bad path, is swallowed, so the caller gets
-        /// no sign that nothing was written.
+        /// Any failure, including a missing encoder or a bad path, is traced and passed on to the
+        /// caller.
         /// </summary>
         public static void SavePng(Image img, string Filename)
         {
@@ -29,6 +29,8 @@ namespace MelviLix
             }
             catch (Exception ex)
             {
+                System.Diagnostics.Trace.Write(ex.Message);
+                throw;
             }
         }
         
@@ -45,6 +47,8 @@ namespace MelviLix
             }
             catch (Exception ex)
             {
+                System.Diagnostics.Trace.Write(ex.Message);
+                throw;
             }
         }
 
@@ -63,6 +67,8 @@ namespace MelviLix
             }
             catch (Exception ex)
             {
+                System.Diagnostics.Trace.Write(ex.Message);
+                throw;
             }
         }
 
@@ -111,7 +117,7 @@ namespace MelviLix
                 EncoderParameter myEncoderParameter = new EncoderParameter(myEncoder, (long)Quality);
                 myEncoderParameters.Param[0] = myEncoderParameter;
                 image.Save(outStream, myImageCodecInfo, myEncoderParameters);
-                Byte[] ImageBytes = new byte[(int)outStream.Length + 1];
+                Byte[] ImageBytes = new byte[(int)outStream.Length];
                 outStream.Seek(0, SeekOrigin.Begin);
                 outStream.Read(ImageBytes, 0, (int)outStream.Length);
                 outStream.Close();
@@ -129,13 +135,13 @@ namespace MelviLix
             try
             {
                 // If encoding fails, ImageToByteBuffer returns null, ToBase64String then throws,
-                // and callers receive the text "error" rather than null.
+                // and callers receive null, as from ImageToByteBuffer.
                 return Convert.ToBase64String(ImageToByteBuffer(image, Quality));
 
             }
             catch (Exception ex)
             {
-                return "error";
+                return null;
             }
         }
             private static ImageCodecInfo GetEncoderInfo(string mimeType)
@@ -155,7 +161,7 @@ namespace MelviLix
             } // RotateBitmap90Lossless
 
         /// <summary>
-        /// Errors are traced and then rethrown, unlike the save helpers, which stay silent.
+        /// Errors are traced and then rethrown, as in the save helpers.
         /// </summary>
         public static Bitmap ResizeImage(Image image, int MaxSize, int Rotate, InterpolationMode mode)
         {

@@ -306,8 +306,15 @@ namespace ShotKeeper
 			foreach(int id in m_SelectedItemIDs)
 			{
 				string file = SharedFunctions.GetFullPhotoFilenameFromDBID(db, id);
-				if(file != null)
-					ExportPhoto(file);
+				try
+				{
+					if(file != null)
+						ExportPhoto(file);
+				}
+				catch(Exception ex)
+				{
+					MessageBox.Show(this, "Failed to export " + file + ": " + ex.Message, "Export Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				}
 				progressBar1.Increment(1);
 				Application.DoEvents();
 			}

@@ -127,6 +127,12 @@ namespace ShotKeeper.Tests
 			// Without SaveOriginal nothing is kept to undo.
 			Assert.True(img.UnsharpMask(150, 2.0, 0, false));
 			Assert.False(img.UndoUnsharpMask());
+
+			// A resize after sharpening leaves nothing to undo, and the image keeps its new size.
+			Assert.True(img.UnsharpMask(150, 2.0, 0, true));
+			img.ResizeImage(20, false);
+			Assert.False(img.UndoUnsharpMask());
+			Assert.Equal(new Size(20, 20), img.GetBitmap().Size);
 			img.Close();
 		}
 
@@ -245,7 +251,15 @@ namespace ShotKeeper.Tests
 			Assert.Null(NSImageUtils.ImageFromB64String("not base64!"));
 			Assert.Null(NSImageUtils.ImageFromByteBuffer(new byte[] { 1, 2, 3 }));
 			Assert.Null(NSImageUtils.ImageToByteBuffer(null, 90));
-			Assert.Equal("error", NSImageUtils.ImageToB64String(null, 90));
+			Assert.Null(NSImageUtils.ImageToB64String(null, 90));
+			// The buffer holds the JPEG only, up to its end marker.
+			byte[] jpeg = NSImageUtils.ImageToByteBuffer(bm, 90);
+			Assert.Equal(new byte[] { 0xFF, 0xD9 }, new byte[] { jpeg[jpeg.Length - 2], jpeg[jpeg.Length - 1] });
+			// A file that can't be written is an error for the caller.
+			string missing = Path.Combine(dir, "missing", "a");
+			Assert.ThrowsAny<Exception>(() => NSImageUtils.SavePng(bm, missing + ".png"));
+			Assert.ThrowsAny<Exception>(() => NSImageUtils.SaveTiff(bm, missing + ".tif"));
+			Assert.ThrowsAny<Exception>(() => NSImageUtils.SaveJpeg(bm, 80, missing + ".jpg"));
 
 			// The longer side becomes MaxSize; 90 and 270 turn, 180 does not.
 			Bitmap r90 = NSImageUtils.ResizeImage(bm, 20, 90, InterpolationMode.NearestNeighbor);

@@ -146,10 +146,11 @@ namespace ShotKeeper.Tests
 			Assert.Equal(1, m_cfg.GetInt("ExportFormat", 0));
 			Assert.Equal(50, m_cfg.GetInt("ExportSize", 0));
 
-			// JPEG without resizing keeps the size
+			// JPEG without resizing keeps the size; a file that can't be written is reported
+			Directory.CreateDirectory(Path.Combine(outDir, "wide.jpg"));
 			((ComboBox)Field(dlg, "comboBox_format")).SelectedIndex = 0;
 			((CheckBox)Field(dlg, "checkBox_resize")).Checked = false;
-			Click(dlg, "button_export_Click");
+			Assert.Equal(new ArrayList { "Export Error" }, TestCatalog.Answer(DialogResult.OK, () => Click(dlg, "button_export_Click")));
 			using (Image turned = Image.FromFile(Path.Combine(outDir, "turned.jpg")))
 			{
 				Assert.Equal(ImageFormat.Jpeg, turned.RawFormat);

@@ -98,12 +98,16 @@ namespace MeldaLix
             UInt32 _Dir = (UInt32)(Right ? 0 : 2);
 
             // The rotation happens in place, so the buffer is reused. Width and height are swapped
-            // only when the library reports success.
+            // only when the library reports success. The pre-sharpen copy no longer fits them and
+            // is dropped.
             if (Module._IS3QuickRotateImageInPlace((byte*)m_RgbImg, m_Width, m_Height,_Dir,3) != 0)
             {
                 UInt32 _Buffer = m_Height;
                 m_Height = m_Width;
                 m_Width = _Buffer;
+                if (m_BeforeUnsharpCopyRgbImg!=null)
+                    Module.GlobalFree(m_BeforeUnsharpCopyRgbImg);
+                m_BeforeUnsharpCopyRgbImg = null;
             }
         }
 
@@ -135,11 +139,15 @@ namespace MeldaLix
             )!=0)
             {
                 // The old buffer is replaced only when the resize succeeds. It is then either
-                // freed or kept as the full-size copy, and the full-size copy then owns it.
+                // freed or kept as the full-size copy, which replaces an earlier one, and the
+                // full-size copy then owns it. The pre-sharpen copy no longer fits the new size
+                // and is dropped.
                 if(!SaveOriginal)
                     Module.GlobalFree(m_RgbImg);
                 else
                 {
+                    if(m_OriginalCopyRgbImg!=null)
+                        Module.GlobalFree(m_OriginalCopyRgbImg);
                     m_OriginalCopyRgbImg = m_RgbImg;
                     m_OriginalCopyHeight = m_Height;
                     m_OriginalCopyWidth = m_Width;
@@ -147,7 +155,12 @@ namespace MeldaLix
                 m_RgbImg = _NewRgbImg;
                 m_Width = _NewW;
                 m_Height = _NewH;
+                if(m_BeforeUnsharpCopyRgbImg!=null)
+                    Module.GlobalFree(m_BeforeUnsharpCopyRgbImg);
+                m_BeforeUnsharpCopyRgbImg = null;
             }
+            else
+                Module.GlobalFree(_NewRgbImg);
 
         }
 
@@ -305,8 +318,11 @@ namespace MeldaLix
                 m_Width,m_Height,3,m_Width*3,(byte*)m_RgbImg,m_Width*3,(uint)Threshold,
                 (double)Amount * 0.01,Radius,7)==0)
             {
-                // On failure the current image pointer goes back to the unsharpened pixels.
+                // On failure the output buffer is freed and the current image pointer goes back to
+                // the unsharpened pixels, which are then no undo copy.
+                Module.GlobalFree(m_RgbImg);
                 m_RgbImg = m_BeforeUnsharpCopyRgbImg;
+                m_BeforeUnsharpCopyRgbImg = null;
                 return false;
             }
 
@@ -322,8 +338,8 @@ namespace MeldaLix
         }
 
         /// <summary>
-        /// Sharpening never changes the size, so restoring the buffer needs no width or height
-        /// update.
+        /// Sharpening never changes the size, and resizing or rotating drops the pre-sharpen copy,
+        /// so restoring the buffer needs no width or height update.
         /// </summary>
         public bool UndoUnsharpMask()
         {
