@@ -810,10 +810,11 @@ namespace ShotKeeper
 
 		/// <summary>
 		/// Rebuilds the thumbnail list from the current filters: checked categories, rating, search
-		/// text and sort order. Any exception leaves the view as far as it got.
+		/// text and sort order. Any exception leaves the view as far as it got and is shown.
 		/// </summary>
 		private void UpdatePhotoView()
 		{
+			DBUtils db = null;
 			try
 			{
 
@@ -821,7 +822,7 @@ namespace ShotKeeper
 				Trace.WriteLine("photoThumbnailView1.CanShowPhotoCount: " + photoThumbnailView1.CanShowPhotoCount);
 				photoThumbnailView1.ClearPhotolist();
 
-				DBUtils db = new DBUtils(m_cfg);
+				db = new DBUtils(m_cfg);
 				db.Connect();
 
 				// GetPhotoDetails gives one row per photo and category binding. Grouping by photo
@@ -992,6 +993,11 @@ namespace ShotKeeper
 			}
 			catch(Exception e)
 			{
+				// The connection is closed and the error shown; the view keeps what it got.
+				if (db != null)
+					db.Close();
+				Cursor.Current = Cursors.Default;
+				MessageBox.Show(this, "Failed to read the photos: "+e.Message, "Catalog Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}
 
@@ -2040,6 +2046,8 @@ namespace ShotKeeper
 			// Watches the edited files folder for new files and offers to import them. It stays
 			// off when no folder is configured or the path is invalid.
 			m_FileEditedPathWatcher = new FileSystemWatcher();
+			// Its events come on the window's thread, since the handler asks and updates the view.
+			m_FileEditedPathWatcher.SynchronizingObject = this;
 			m_FileEditedPathWatcher.EnableRaisingEvents = false;
 			m_FileEditedPathWatcher.Filter = "*.*";
 			m_FileEditedPathWatcher.IncludeSubdirectories = true;
@@ -2197,7 +2205,9 @@ namespace ShotKeeper
 							thumb = new byte[len];
 							dr.GetBytes(0, 0, thumb, 0, len); 
 
-							info.m_Thumbnail = NSImageUtils.ResizeImage(NSImageUtils.ImageFromByteBuffer(thumb), photoThumbnailView1.CurrentThumbnailSize, 0, System.Drawing.Drawing2D.InterpolationMode.Low);
+							Image img = NSImageUtils.ImageFromByteBuffer(thumb);
+							info.m_Thumbnail = NSImageUtils.ResizeImage(img, photoThumbnailView1.CurrentThumbnailSize, 0, System.Drawing.Drawing2D.InterpolationMode.Low);
+							img.Dispose();
 							break;
 						}
 					}	
@@ -2876,7 +2886,7 @@ namespace ShotKeeper
 			if (file == null)
 				return;
 
-			Process.Start(editor, file);
+			Process.Start(editor, "\"" + file + "\"");
 		}
 
 
@@ -3359,7 +3369,7 @@ namespace ShotKeeper
 
 						Cursor.Current = Cursors.Default;
 					
-						Process.Start(editor, destfile);
+						Process.Start(editor, "\"" + destfile + "\"");
 					}
 					catch(Exception e)
 					{
@@ -3417,13 +3427,15 @@ namespace ShotKeeper
 				UpdatePhotoView();
 				photoThumbnailView1.ScrollPos = scr2;
 
-				Process.Start(editor, destfile);
+				Process.Start(editor, "\"" + destfile + "\"");
 
 				m_FileEditedPathWatcher.EnableRaisingEvents = true;
 				Cursor.Current = Cursors.Default;
 			}
-			catch(Exception)
+			catch(Exception e)
 			{
+				m_FileEditedPathWatcher.EnableRaisingEvents = true;
+				MessageBox.Show(this, "Copy and Edit failed: "+e.Message, "Edit Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 			finally
 			{
@@ -3523,7 +3535,7 @@ namespace ShotKeeper
 					if (file == null)
 						return;
 
-					Process.Start(filename, file);
+					Process.Start(filename, "\"" + file + "\"");
 				}
 
 			}

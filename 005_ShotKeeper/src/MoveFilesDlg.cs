@@ -308,8 +308,11 @@ namespace ShotKeeper
 				treeView1.EndUpdate();
 			}
 
-			catch(Exception)
+			catch(Exception ex)
 			{
+				db.Close();
+				treeView1.EndUpdate();
+				MessageBox.Show(this, "Failed to read the folders: "+ex.Message, "Move Files Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 
 			Cursor.Current = Cursors.Default;
@@ -381,8 +384,8 @@ namespace ShotKeeper
 		/// <summary>
 		/// Searches existing nodes from last to first, children before their parent, so the deepest
 		/// match wins. The rows are read sorted by path, so the newest branch is the last one.
-		/// Returns false as soon as the last top-level node does not contain the new node's parent
-		/// path, and the caller then builds a new branch.
+		/// Returns false as soon as the last top-level node is not the new node's parent folder or
+		/// one above it, and the caller then builds a new branch.
 		/// </summary>
 		bool PlaceNode(TreeNodeCollection tnc, ref TreeNode tn)
 		{
@@ -399,10 +402,10 @@ namespace ShotKeeper
 				{
 					return false;
 				}
-				// This is a substring test, not a prefix test. Once it passes, missing
-				// intermediate nodes are built with BuildNode until one has this node's path as
-				// its parent.
-				if(s.IndexOf(ti.Path) != -1)
+				// A prefix test up to a separator, so a sibling "ab" is not taken for "a". Once it
+				// passes, missing intermediate nodes are built with BuildNode until one has this
+				// node's path as its parent.
+				if((s + Path.DirectorySeparatorChar).StartsWith(ti.Path.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
 				{
 					bool done=false;
 					TreeNode temp=tn;
@@ -552,9 +555,16 @@ namespace ShotKeeper
 				// set maximum value of progressbar
 				progressBar1.Maximum = FileCount;
 
-				foreach(TreeNode tn in nodes)
+				try
 				{
-					MoveFiles(tn);
+					foreach(TreeNode tn in nodes)
+					{
+						MoveFiles(tn);
+					}
+				}
+				catch(Exception ex)
+				{
+					MessageBox.Show(this, "Failed to move the files: "+ex.Message, "Move Files Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 	
 				Cursor.Current = Cursors.Default;
@@ -630,7 +640,6 @@ namespace ShotKeeper
 
 			db = new DBUtils(m_cfg);
 			DBUtils dbsec = new DBUtils(m_cfg);
-			db.Connect();
 
 			// walk the tree upwards to create subpath
 			if(tn!=null)
@@ -664,6 +673,8 @@ namespace ShotKeeper
 				Directory.CreateDirectory(DestPath);
 
 			PicInfo[] PicFiles = ti.GetFiles();
+			// Connected only now, so a folder that can't be made leaves no connection open.
+			db.Connect();
 
 			// move files subpath and update database
 			for(int i=0; i<PicFiles.Length; i++)
@@ -677,12 +688,25 @@ namespace ShotKeeper
 				{
 					// The database row is updated first, and the file is moved only when exactly
 					// one row changed. A file whose ID matches no row is left where it is. If
-					// File.Move throws after the update, the row already points to the new folder.
+					// File.Move throws after the update, the row gets its old folder back and the
+					// error is passed on.
 					if( db.ExecuteSql("UPDATE GetPhotos SET PhotoPath = '" +
 						DBUtils.SecureSqlString(DestPath) + "' "+
 						"WHERE (ID = " + PicFiles[i].id + ")") == 1)
 					{
-						File.Move(PicFiles[i].path, DestPath+"\\"+PicFiles[i].filename);
+						try
+						{
+							File.Move(PicFiles[i].path, DestPath+"\\"+PicFiles[i].filename);
+						}
+						catch(Exception)
+						{
+							db.m_Cmd.Parameters.Clear();
+							db.m_Cmd.Parameters.Add("@PhotoPath", OleDbType.VarWChar).Value = ti.Path;
+							db.m_Cmd.Parameters.Add("@ID", OleDbType.Integer).Value = PicFiles[i].id;
+							db.ExecuteSql("UPDATE GetPhotos SET PhotoPath = @PhotoPath WHERE (ID = @ID)");
+							db.Close();
+							throw;
+						}
 						progressBar1.Increment(1);
 					}
 				}

@@ -23,11 +23,14 @@ namespace ShotKeeper
 
 		/// <summary>
 		/// Imports the copy as a new photo, gives it the original's categories and puts both photos
-		/// in one link group.
+		/// in one link group. A copy that fails to import gets neither. An error in the link group
+		/// closes the connection and is passed on.
 		/// </summary>
 		public static void CopyPhotoInDBAndConnect(DBUtils db, int OriginalPhotoID, string NewPhotoFilename, ConfigManager Cfg)
 		{
 			int		NewPhotoID = ImportSingleFile(db, NewPhotoFilename, Cfg);
+			if(NewPhotoID == 0)
+				return;
 
 			ArrayList	OriginalCategories = new ArrayList();
 			// Categories are collected first and the reader closed before inserting, since the
@@ -78,11 +81,12 @@ namespace ShotKeeper
 					}
 					else
 						NewGroupID = 1;
+
+					// Only an original not yet in a group gets a row; one already there keeps its
+					// one row.
+					db.ExecuteSql("INSERT INTO PhotoLinkGroups (GroupID, PhotoID) VALUES (" + NewGroupID + ", " + OriginalPhotoID + ")");
 				}
 
-				// If the original already had a group it keeps its one row there: the catalogue
-				// ignores the repeated insert.
-				db.ExecuteSql("INSERT INTO PhotoLinkGroups (GroupID, PhotoID) VALUES (" + NewGroupID + ", " + OriginalPhotoID + ")");
 				db.ExecuteSql("INSERT INTO PhotoLinkGroups (GroupID, PhotoID) VALUES (" + NewGroupID + ", " + NewPhotoID + ")");
 				
 				// The connection is closed here, so callers must reconnect before using db again.
@@ -90,6 +94,8 @@ namespace ShotKeeper
 			}
 			catch(Exception)
 			{
+				db.Close();
+				throw;
 			}
 		}
 
@@ -97,11 +103,12 @@ namespace ShotKeeper
 		{
 			try
 			{
-				// Errors are swallowed, so a failed rating update leaves the old value silently.
+				// Errors are passed on, so a failed rating update does not pass for a saved one.
 				db.ExecuteSql("UPDATE PhotoRating SET Rating = " + Rating + " WHERE (ID = " + PhotoID + ")");
 			}
 			catch(Exception)
 			{
+				throw;
 			}
 		}
 
@@ -116,9 +123,10 @@ namespace ShotKeeper
 		public static int ImportSingleFile(DBUtils DB, string Filename, 
 			ConfigManager Cfg)
 		{
+			CNSImage		Image = null;
 			try
 			{
-				CNSImage		Image = new CNSImage(Cfg);
+				Image = new CNSImage(Cfg);
 			
 				Image.LoadBitmapFromFile(Filename);
 
@@ -145,6 +153,7 @@ namespace ShotKeeper
 				
 				System.Drawing.Image Thumbnail = Image.GetBitmap();
 				Image.Close();
+				Image = null;
 
 				string	ExifDateTime = Exif.m_date;
 
@@ -187,6 +196,9 @@ namespace ShotKeeper
 			}
 			catch(Exception)
 			{
+				// An image still open when the error came is closed, once.
+				if(Image != null)
+					Image.Close();
 			}
 
 			return 0;
@@ -220,9 +232,10 @@ namespace ShotKeeper
 		public static void UpdateSingleThumbnailInDB(DBUtils DB, string Filename, int PhotoID, 
 			ConfigManager Cfg)
 		{
+			CNSImage		Image = null;
 			try
 			{
-				CNSImage		Image = new CNSImage(Cfg);
+				Image = new CNSImage(Cfg);
 			
 				Image.LoadBitmapFromFile(Filename);
 
@@ -248,6 +261,7 @@ namespace ShotKeeper
 				
 				System.Drawing.Image Thumbnail = Image.GetBitmap();
 				Image.Close();
+				Image = null;
 
 				byte[]	ThumbData = NSImageUtils.ImageToByteBuffer(Thumbnail, 50);
 				Thumbnail.Dispose();
@@ -261,6 +275,8 @@ namespace ShotKeeper
 			}
 			catch(Exception)
 			{
+				if(Image != null)
+					Image.Close();
 			}
 		}
 
@@ -292,7 +308,7 @@ namespace ShotKeeper
 				db.CloseReader();
 				return Filename;
 			}
-			// When no row matches, the reader is left open.
+			db.CloseReader();
 			return null;
 		}
 
@@ -334,11 +350,13 @@ namespace ShotKeeper
 			{
 				DeleteFile = f.checkBox1.Checked;
 				cfg.UpdateValue("AlsoDeleteFiles", (f.checkBox1.Checked ? 1 : 0));
+				f.Dispose();
 				return true;
 			}
 
 			// On cancel DeleteFile keeps the stored setting but the caller should not delete
 			// anything.
+			f.Dispose();
 			return false;
 		}
 
@@ -397,7 +415,7 @@ namespace ShotKeeper
 				OleDbDataReader	r = db.OpenSql("SELECT PhotoFilename, PhotoPath FROM GetPhotos WHERE (ID = " + PhotoID + ")");
 				if(!r.Read())
 				{
-					// An unknown ID returns without closing the reader.
+					db.CloseReader();
 					return;
 				}
 				
@@ -425,6 +443,8 @@ namespace ShotKeeper
 			}
 			catch(Exception)
 			{
+				// The caller learns that the photo was not wholly deleted.
+				throw;
 			}
 		}
 		

@@ -100,9 +100,12 @@ namespace ShotKeeper.Tests
 			Assert.Equal(0, Column("SELECT Rating FROM GetPhotoDetails WHERE (ID = " + other + ")")[0]);
 		}
 
+		// The link table as CheckDBContent makes it for a catalogue without one.
 		[Fact]
 		public void CopyPhotoInDBAndConnect_CopiesCategoriesAndLinksBoth()
 		{
+			m_db.ExecuteSql("DROP TABLE PhotoLinkGroups");
+			m_db.ExecuteSql("CREATE TABLE PhotoLinkGroups(GroupID Int, PhotoID Int)");
 			int id = Import("a.jpg");
 			int c1 = Category("Trips"), c2 = Category("Family");
 			m_db.ExecuteSql("INSERT INTO GetCategoryBindings (CategoryID, PhotoID) VALUES (" + c1 + ", " + id + ")");
@@ -117,6 +120,36 @@ namespace ShotKeeper.Tests
 			Assert.Equal(new ArrayList { c1, c2 }, cats);
 			ArrayList groups = Column("SELECT GroupID FROM PhotoLinkGroups WHERE (PhotoID = " + id + ") OR (PhotoID = " + copy + ")");
 			Assert.Equal(new ArrayList { 1, 1 }, groups);
+
+			// A second copy joins the group; the original keeps its one row.
+			File.Copy(Path.Combine(m_Dir, "a.jpg"), Path.Combine(m_Dir, "d.jpg"));
+			SharedFunctions.CopyPhotoInDBAndConnect(m_db, id, Path.Combine(m_Dir, "d.jpg"), m_cfg);
+			m_db.Connect();
+			Assert.Equal(3, Column("SELECT PhotoID FROM PhotoLinkGroups WHERE (GroupID = 1)").Count);
+			Assert.Single(Column("SELECT PhotoID FROM PhotoLinkGroups WHERE (PhotoID = " + id + ")"));
+
+			// A copy that can't be imported gets no categories and no link.
+			File.WriteAllText(Path.Combine(m_Dir, "c.tif"), "no image");
+			SharedFunctions.CopyPhotoInDBAndConnect(m_db, id, Path.Combine(m_Dir, "c.tif"), m_cfg);
+			m_db.Connect();
+			Assert.Empty(Column("SELECT PhotoID FROM CategoryBindings WHERE (PhotoID = 0)"));
+			Assert.Empty(Column("SELECT PhotoID FROM PhotoLinkGroups WHERE (PhotoID = 0)"));
+		}
+
+		// On a catalogue that lacks a view or table, as older ones did, the failure reaches the caller.
+		[Fact]
+		public void RatingDeleteAndConnect_PassOnCatalogueErrors()
+		{
+			int id = Import("a.jpg");
+			File.Copy(Path.Combine(m_Dir, "a.jpg"), Path.Combine(m_Dir, "b.jpg"));
+			m_db.ExecuteSql("DROP VIEW PhotoRating");
+			m_db.ExecuteSql("DROP TABLE PhotoLinkGroups");
+			m_db.ExecuteSql("DROP VIEW GetPhotoComments");
+
+			Assert.ThrowsAny<Exception>(() => SharedFunctions.UpdatePhotoRating(m_db, id, 4));
+			Assert.ThrowsAny<Exception>(() => SharedFunctions.CopyPhotoInDBAndConnect(m_db, id, Path.Combine(m_Dir, "b.jpg"), m_cfg));
+			m_db.Connect();
+			Assert.ThrowsAny<Exception>(() => SharedFunctions.DeletePhoto(id, false, m_db, m_cfg));
 		}
 
 		[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -12,11 +13,11 @@ using Xunit;
 
 namespace ShotKeeper.Tests
 {
-	// Mainwin on a catalogue holding one photo.
+	// Mainwin on a catalogue holding one photo, whose name has a space.
 	[Collection("TrialRecord")]
 	public class MainwinTests : MainwinHost
 	{
-		public MainwinTests() : base(80, 40, "a.jpg") { }
+		public MainwinTests() : base(80, 40, "a b.jpg") { }
 
 		static void Choose(Mainwin w, string combo, int index)
 		{
@@ -57,6 +58,10 @@ namespace ShotKeeper.Tests
 				m.GetItem("item_157").Text = "";
 				Choose(w, "item_856", 6);
 				Assert.Equal("Currently showing 1 photos", m.GetItem("item_157").Text);
+
+				// A catalogue that is gone: the requery shows its error.
+				Field<ConfigManager>(w, "m_cfg").UpdateValue("CurrentCatalog", Path.Combine(m_Dir, "gone.nsp"));
+				Assert.Equal(new ArrayList { "Catalog Error" }, TestCatalog.Answer(DialogResult.OK, () => Entry(w, "item_735").PerformClick()));
 			}
 		}
 
@@ -96,6 +101,57 @@ namespace ShotKeeper.Tests
 				for (int i = 0; i < 50 && !File.Exists(edited); i++)
 					Thread.Sleep(100);
 				Assert.True(File.Exists(edited));
+			}
+		}
+
+		// Copy and Edit: a TIFF copy beside the photo, linked to it, opened in the editor; an editor
+		// that can't start is reported and the edited-files watcher is on again.
+		[Fact]
+		public void CopyAndEdit_LinksTheCopyAndOpensIt()
+		{
+			using (Mainwin w = Start())
+			{
+				PhotoThumbnailView view = Field<PhotoThumbnailView>(w, "photoThumbnailView1");
+				Select(view, m_IDs[0]);
+				string editor = Path.Combine(m_Dir, "editor.sh"), got = Path.Combine(m_Dir, "got.txt");
+				File.WriteAllText(editor, "#!/bin/sh\necho \"$1\" > \"" + got + "\"\n");
+				Process.Start("chmod", "+x " + editor).WaitForExit();
+				ConfigManager cfg = Field<ConfigManager>(w, "m_cfg");
+				cfg.UpdateValue("UserEditor", editor);
+				Entry(w, "item_648").PerformClick();
+				for (int i = 0; i < 50 && !File.Exists(got); i++)
+					Thread.Sleep(100);
+				Assert.Equal(Path.Combine(m_Dir, "a b_1.tif") + "\n", File.ReadAllText(got));
+				Assert.Equal(2, view.CurrentPhotoCount);
+
+				Select(view, m_IDs[0]);
+				cfg.UpdateValue("UserEditor", Path.Combine(m_Dir, "none"));
+				Assert.Equal(new ArrayList { "Edit Error" }, TestCatalog.Answer(DialogResult.OK, () => Entry(w, "item_648").PerformClick()));
+				Assert.True(Field<FileSystemWatcher>(w, "m_FileEditedPathWatcher").EnableRaisingEvents);
+			}
+		}
+
+		// A new photo in the edited-files folder offers itself for import, on the window's thread.
+		[Fact]
+		public void NewFileInEditedFolder_OffersImport()
+		{
+			string edited = Path.Combine(m_Dir, "edited");
+			Directory.CreateDirectory(edited);
+			Settings().UpdateValue("EditedFilesFolder", edited);
+			using (Mainwin w = Start())
+			{
+				PhotoThumbnailView view = Field<PhotoThumbnailView>(w, "photoThumbnailView1");
+				ArrayList asked = TestCatalog.Answer(DialogResult.Yes, delegate
+				{
+					TestCatalog.Jpeg(Path.Combine(edited, "new.jpg"), 40, 30, 0, null);
+					for (int i = 0; i < 100 && view.CurrentPhotoCount < 2; i++)
+					{
+						Application.DoEvents();
+						Thread.Sleep(50);
+					}
+				});
+				Assert.Equal(new ArrayList { "Import" }, asked);
+				Assert.Equal(2, view.CurrentPhotoCount);
 			}
 		}
 	}
