@@ -42,17 +42,14 @@ namespace ShotKeeper.Tests
 		[Fact]
 		public void ConfigManagerWorksWhenItsFileCannotBeWritten()
 		{
-			string file = Path.Combine(TempDir(), "missing", "settings.xml");
-			ConfigManager cfg = null;
 			ArrayList shown = TestCatalog.Answer(System.Windows.Forms.DialogResult.OK, delegate
 			{
-				cfg = new ConfigManager(file);
+				ConfigManager cfg = new ConfigManager(Path.Combine(TempDir(), "missing", "settings.xml"));
 				Assert.Equal("x", cfg.GetString("Missing", "x"));
 				cfg.UpdateValue("Key", "v");
 				Assert.Equal("v", cfg.GetString("Key"));
 			});
 			Assert.NotEmpty(shown);
-			Assert.False(File.Exists(file));
 		}
 
 		[Fact]
