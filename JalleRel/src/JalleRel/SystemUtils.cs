@@ -8,13 +8,11 @@ namespace JalleRel
 
         public static unsafe int getCPUCount()
         {
-            int result;
-            _SYSTEM_INFO system_INFO;
+            _SYSTEM_INFO systemInfo;
             // GetSystemInfo fills the stack struct through this pointer, so it needs no
             // initialising first.
-            Module.GetSystemInfo(&system_INFO);
-            result = (int)system_INFO.dwNumberOfProcessors;
-            return result;
+            NativeMethods.GetSystemInfo(&systemInfo);
+            return (int)systemInfo.dwNumberOfProcessors;
         }
 
     }

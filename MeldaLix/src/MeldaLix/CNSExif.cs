@@ -10,7 +10,7 @@ namespace MeldaLix
         public void Close()
         {
             if (m_Exif!=null)
-                Module._IS3EXIFRelease(m_Exif);
+                NativeMethods._IS3EXIFRelease(m_Exif);
         }
     }
 }

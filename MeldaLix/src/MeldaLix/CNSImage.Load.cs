@@ -18,7 +18,7 @@ namespace MeldaLix
         public CNSImage(ConfigManager cfg)
         {
             m_Cfg = cfg;
-            Module._IS3Initialize(null);
+            NativeMethods._IS3Initialize(null);
         }
 
         /// <summary>
@@ -42,23 +42,23 @@ namespace MeldaLix
             }
 
             IntPtr _AnsiFilename = Marshal.StringToHGlobalAnsi(_ReadFilename);
-            void* _Src = Module._IS3OpenFileSource((sbyte*)_AnsiFilename.ToPointer());
+            void* _Src = NativeMethods._IS3OpenFileSource((sbyte*)_AnsiFilename.ToPointer());
             Marshal.FreeHGlobal(_AnsiFilename);
             if (_Src==null)
                 return false;
 
             UInt32 _W, _H;
             if (m_RgbImg!=null)
-                Module.GlobalFree(m_RgbImg);
+                NativeMethods.GlobalFree(m_RgbImg);
             if (_CacheFilename!=null)
             {
-                Module._SARAW_Initialize(null);
-                m_RgbImg = Module._SARAW_ReadRAW(_Src, &_W, &_H, 24, 1.0, 1.0, 1.0, 1.0, 0);
-                Module._SARAW_Exit();
+                NativeMethods._SARAW_Initialize(null);
+                m_RgbImg = NativeMethods._SARAW_ReadRAW(_Src, &_W, &_H, 24, 1.0, 1.0, 1.0, 1.0, 0);
+                NativeMethods._SARAW_Exit();
             }
             else
-                m_RgbImg = Module._IS3ReadImageToRGB(_Src, &_W, &_H);
-            Module._IS3CloseSource(_Src);
+                m_RgbImg = NativeMethods._IS3ReadImageToRGB(_Src, &_W, &_H);
+            NativeMethods._IS3CloseSource(_Src);
 
             if (m_RgbImg==null)
                 return false;
@@ -102,16 +102,16 @@ namespace MeldaLix
         public static void RotateLossless(string Filename, bool RotateRight)
         {
             IntPtr _AnsiFilename = Marshal.StringToHGlobalAnsi(Filename);
-            void* _Src = Module._IS3OpenFileSource((sbyte*)_AnsiFilename.ToPointer());
+            void* _Src = NativeMethods._IS3OpenFileSource((sbyte*)_AnsiFilename.ToPointer());
             if (_Src!=null)
             {
-                void* _Dest = Module._IS3OpenFileDest((sbyte*)_AnsiFilename.ToPointer(), 0);
+                void* _Dest = NativeMethods._IS3OpenFileDest((sbyte*)_AnsiFilename.ToPointer(), 0);
                 if (_Dest!=null)
                 {
-                    Module._IS3JPGTransform(_Src, _Dest, (UInt32)(RotateRight ? 0 : 2));
-                    Module._IS3CloseDest(_Dest);
+                    NativeMethods._IS3JPGTransform(_Src, _Dest, (UInt32)(RotateRight ? 0 : 2));
+                    NativeMethods._IS3CloseDest(_Dest);
                 }
-                Module._IS3CloseSource(_Src);
+                NativeMethods._IS3CloseSource(_Src);
             }
             Marshal.FreeHGlobal(_AnsiFilename);
         }
@@ -127,10 +127,10 @@ namespace MeldaLix
 
             if (m_HistoGrey==null)
             {
-                m_HistoGrey = (int*)Module.malloc(256 * 4);
-                m_HistoRed = (int*)Module.malloc(256 * 4);
-                m_HistoGreen = (int*)Module.malloc(256 * 4);
-                m_HistoBlue = (int*)Module.malloc(256 * 4);
+                m_HistoGrey = (int*)NativeMethods.malloc(256 * 4);
+                m_HistoRed = (int*)NativeMethods.malloc(256 * 4);
+                m_HistoGreen = (int*)NativeMethods.malloc(256 * 4);
+                m_HistoBlue = (int*)NativeMethods.malloc(256 * 4);
             }
 
             uint** _Channels = stackalloc uint*[3];
@@ -138,8 +138,8 @@ namespace MeldaLix
             _Channels[1] = (uint*)m_HistoGreen;
             _Channels[2] = (uint*)m_HistoBlue;
 
-            return Module._IS3GetImageChannelHistograms((byte*)m_RgbImg, m_Width, m_Height, 3, m_Width * 3, _Channels) != 0
-                && Module._IS3GetBrightnessHistogram((byte*)m_RgbImg, m_Width, m_Height, 3, m_Width * 3, (uint*)m_HistoGrey, 0) != 0;
+            return NativeMethods._IS3GetImageChannelHistograms((byte*)m_RgbImg, m_Width, m_Height, 3, m_Width * 3, _Channels) != 0
+                && NativeMethods._IS3GetBrightnessHistogram((byte*)m_RgbImg, m_Width, m_Height, 3, m_Width * 3, (uint*)m_HistoGrey, 0) != 0;
         }
     }
 }

@@ -29,24 +29,24 @@ namespace MeldaLix
         public void Close()
         {
             if (m_RgbImg!=null)
-                Module.GlobalFree(m_RgbImg);
+                NativeMethods.GlobalFree(m_RgbImg);
 
             if (m_OriginalCopyRgbImg!=null)
-                Module.GlobalFree(m_OriginalCopyRgbImg);
+                NativeMethods.GlobalFree(m_OriginalCopyRgbImg);
 
             if (m_BeforeUnsharpCopyRgbImg!=null)
-                Module.GlobalFree(m_BeforeUnsharpCopyRgbImg);
+                NativeMethods.GlobalFree(m_BeforeUnsharpCopyRgbImg);
 
             if (m_HistoGrey!=null)
-                Module.free(m_HistoGrey);
+                NativeMethods.free(m_HistoGrey);
             if (m_HistoGreen!=null)
-                Module.free(m_HistoGreen);
+                NativeMethods.free(m_HistoGreen);
             if (m_HistoRed!=null)
-                Module.free(m_HistoRed);
+                NativeMethods.free(m_HistoRed);
             if (m_HistoBlue!=null)
-                Module.free(m_HistoBlue);
+                NativeMethods.free(m_HistoBlue);
 
-            Module._IS3Exit();
+            NativeMethods._IS3Exit();
         }
 
         public Bitmap GetBitmap()
@@ -100,13 +100,13 @@ namespace MeldaLix
             // The rotation happens in place, so the buffer is reused. Width and height are swapped
             // only when the library reports success. The pre-sharpen copy no longer fits them and
             // is dropped.
-            if (Module._IS3QuickRotateImageInPlace((byte*)m_RgbImg, m_Width, m_Height,_Dir,3) != 0)
+            if (NativeMethods._IS3QuickRotateImageInPlace((byte*)m_RgbImg, m_Width, m_Height,_Dir,3) != 0)
             {
                 UInt32 _Buffer = m_Height;
                 m_Height = m_Width;
                 m_Width = _Buffer;
                 if (m_BeforeUnsharpCopyRgbImg!=null)
-                    Module.GlobalFree(m_BeforeUnsharpCopyRgbImg);
+                    NativeMethods.GlobalFree(m_BeforeUnsharpCopyRgbImg);
                 m_BeforeUnsharpCopyRgbImg = null;
             }
         }
@@ -130,9 +130,9 @@ namespace MeldaLix
 
             // Three bytes per pixel with no row padding. This matches the stride of _NewW * 3
             // passed to the resize call.
-            void* _NewRgbImg = Module.GlobalAlloc(0, _NewH * _NewW * 3);
+            void* _NewRgbImg = NativeMethods.GlobalAlloc(0, _NewH * _NewW * 3);
 
-            if(Module._IS3ResizeImage(
+            if(NativeMethods._IS3ResizeImage(
                 (byte*)m_RgbImg, m_Width, m_Height, m_Width * 3,
                 (byte*)_NewRgbImg, _NewW, _NewH, _NewW * 3,
                 3
@@ -143,11 +143,11 @@ namespace MeldaLix
                 // full-size copy then owns it. The pre-sharpen copy no longer fits the new size
                 // and is dropped.
                 if(!SaveOriginal)
-                    Module.GlobalFree(m_RgbImg);
+                    NativeMethods.GlobalFree(m_RgbImg);
                 else
                 {
                     if(m_OriginalCopyRgbImg!=null)
-                        Module.GlobalFree(m_OriginalCopyRgbImg);
+                        NativeMethods.GlobalFree(m_OriginalCopyRgbImg);
                     m_OriginalCopyRgbImg = m_RgbImg;
                     m_OriginalCopyHeight = m_Height;
                     m_OriginalCopyWidth = m_Width;
@@ -156,11 +156,11 @@ namespace MeldaLix
                 m_Width = _NewW;
                 m_Height = _NewH;
                 if(m_BeforeUnsharpCopyRgbImg!=null)
-                    Module.GlobalFree(m_BeforeUnsharpCopyRgbImg);
+                    NativeMethods.GlobalFree(m_BeforeUnsharpCopyRgbImg);
                 m_BeforeUnsharpCopyRgbImg = null;
             }
             else
-                Module.GlobalFree(_NewRgbImg);
+                NativeMethods.GlobalFree(_NewRgbImg);
 
         }
 
@@ -199,7 +199,7 @@ namespace MeldaLix
 
             unsafe
             {
-                void* _Dest = Module._IS3OpenFileDest((sbyte*)_AnsiFilename.ToPointer(),0);
+                void* _Dest = NativeMethods._IS3OpenFileDest((sbyte*)_AnsiFilename.ToPointer(),0);
                 if(_Dest==null)
                 {
                     Marshal.FreeHGlobal(_AnsiFilename);
@@ -207,8 +207,8 @@ namespace MeldaLix
                 }
 
                 // The arguments are 24 bits per pixel with no palette.
-                Module._IS3WriteTIFF(_Dest,(byte*)m_RgbImg, m_Width, m_Height, 24, null, 1, null, 0);
-                Module._IS3CloseDest(_Dest);
+                NativeMethods._IS3WriteTIFF(_Dest,(byte*)m_RgbImg, m_Width, m_Height, 24, null, 1, null, 0);
+                NativeMethods._IS3CloseDest(_Dest);
                 Marshal.FreeHGlobal(_AnsiFilename);
             }
 
@@ -227,15 +227,15 @@ namespace MeldaLix
             unsafe
             {
 
-                void* _Dest = Module._IS3OpenFileDest((sbyte*)_AnsiFilename.ToPointer(),0);
+                void* _Dest = NativeMethods._IS3OpenFileDest((sbyte*)_AnsiFilename.ToPointer(),0);
                 if(_Dest==null)
                 {
                     Marshal.FreeHGlobal(_AnsiFilename);
                     return false;
                 }
             
-                Module._IS3WritePSD(_Dest,(byte*)m_RgbImg, m_Width, m_Height, 24, null, 0);
-                Module._IS3CloseDest(_Dest);
+                NativeMethods._IS3WritePSD(_Dest,(byte*)m_RgbImg, m_Width, m_Height, 24, null, 0);
+                NativeMethods._IS3CloseDest(_Dest);
                 Marshal.FreeHGlobal(_AnsiFilename);
             }
             return true;
@@ -251,7 +251,7 @@ namespace MeldaLix
             unsafe
             {
 
-                void* _Dest = Module._IS3OpenFileDest((sbyte*)_AnsiFilename.ToPointer(),0);
+                void* _Dest = NativeMethods._IS3OpenFileDest((sbyte*)_AnsiFilename.ToPointer(),0);
                 if(_Dest==null)
                 {
                     Marshal.FreeHGlobal(_AnsiFilename);
@@ -259,8 +259,8 @@ namespace MeldaLix
                 }
             
                 // The row stride is m_Width * 3 and there are 8 bits per channel.
-                Module._IS3WritePNG(_Dest,(byte*)m_RgbImg, m_Width, m_Height, m_Width * 3, 8, 0, null, 2, 0.0, null, 0);
-                Module._IS3CloseDest(_Dest);
+                NativeMethods._IS3WritePNG(_Dest,(byte*)m_RgbImg, m_Width, m_Height, m_Width * 3, 8, 0, null, 2, 0.0, null, 0);
+                NativeMethods._IS3CloseDest(_Dest);
                 Marshal.FreeHGlobal(_AnsiFilename);
             }
             return true;
@@ -276,7 +276,7 @@ namespace MeldaLix
             unsafe
             {
 
-                void* _Dest = Module._IS3OpenFileDest((sbyte*)_AnsiFilename.ToPointer(),0);
+                void* _Dest = NativeMethods._IS3OpenFileDest((sbyte*)_AnsiFilename.ToPointer(),0);
                 if(_Dest==null)
                 {
                     Marshal.FreeHGlobal(_AnsiFilename);
@@ -284,8 +284,8 @@ namespace MeldaLix
                 }
 
                 // Quality is passed straight to the JPEG writer as an unsigned value.
-                Module._IS3WriteJPG(_Dest,(byte*)m_RgbImg, m_Width, m_Height, (UInt32)Quality, 24, null, 0);
-                Module._IS3CloseDest(_Dest);
+                NativeMethods._IS3WriteJPG(_Dest,(byte*)m_RgbImg, m_Width, m_Height, (UInt32)Quality, 24, null, 0);
+                NativeMethods._IS3CloseDest(_Dest);
                 Marshal.FreeHGlobal(_AnsiFilename);
             }
             return true;
@@ -306,21 +306,21 @@ namespace MeldaLix
 
             // Only one undo level is kept, so an earlier pre-sharpen copy is freed first.
             if (m_BeforeUnsharpCopyRgbImg!=null)
-                Module.GlobalFree(m_BeforeUnsharpCopyRgbImg);
+                NativeMethods.GlobalFree(m_BeforeUnsharpCopyRgbImg);
 
             // The current pixels become the sharpen source and the undo copy. A fresh buffer of
             // the same size receives the output.
             m_BeforeUnsharpCopyRgbImg = m_RgbImg;
 
-            m_RgbImg = Module.GlobalAlloc(0, m_Height * m_Width * 3);
+            m_RgbImg = NativeMethods.GlobalAlloc(0, m_Height * m_Width * 3);
 
-            if(Module._IS3UnsharpMaskImage((byte*)m_BeforeUnsharpCopyRgbImg,
+            if(NativeMethods._IS3UnsharpMaskImage((byte*)m_BeforeUnsharpCopyRgbImg,
                 m_Width,m_Height,3,m_Width*3,(byte*)m_RgbImg,m_Width*3,(uint)Threshold,
                 (double)Amount * 0.01,Radius,7)==0)
             {
                 // On failure the output buffer is freed and the current image pointer goes back to
                 // the unsharpened pixels, which are then no undo copy.
-                Module.GlobalFree(m_RgbImg);
+                NativeMethods.GlobalFree(m_RgbImg);
                 m_RgbImg = m_BeforeUnsharpCopyRgbImg;
                 m_BeforeUnsharpCopyRgbImg = null;
                 return false;
@@ -330,7 +330,7 @@ namespace MeldaLix
             // returns false.
             if(!SaveOriginal)
             {
-                Module.GlobalFree(m_BeforeUnsharpCopyRgbImg);
+                NativeMethods.GlobalFree(m_BeforeUnsharpCopyRgbImg);
                 m_BeforeUnsharpCopyRgbImg = null;
             }
 
@@ -347,7 +347,7 @@ namespace MeldaLix
                 return false;
 
 
-            Module.GlobalFree(m_RgbImg);
+            NativeMethods.GlobalFree(m_RgbImg);
             m_RgbImg = m_BeforeUnsharpCopyRgbImg;
             m_BeforeUnsharpCopyRgbImg = null;
 
@@ -358,5 +358,5 @@ namespace MeldaLix
         {
             return m_CurrentFilename;
         }
-    };
+    }
 }

@@ -8,7 +8,7 @@ using System.Security;
 /// exceptions. SuppressUnmanagedCodeSecurity skips the security stack walk on every call, which
 /// matters for per-image calls made many times.
 /// </summary>
-internal unsafe class Module
+internal unsafe class NativeMethods
 {
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
@@ -26,7 +26,7 @@ internal unsafe class Module
     /// </summary>
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern void free(void* p0);
+    public static extern void free(void* Memory);
 
     /// <summary>
     /// Pairs with GlobalAlloc. Picture buffers in CNSImage are allocated and released through this
@@ -34,22 +34,22 @@ internal unsafe class Module
     /// </summary>
     [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern void* GlobalFree(void* p0);
+    public static extern void* GlobalFree(void* Memory);
 
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern uint _IS3CloseSource(void* p0);
+    public static extern uint _IS3CloseSource(void* Source);
 
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern uint _IS3GetLastError();
 
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern void* _IS3ReadImageToRGB(void* p0, uint* p1, uint* p2);
+    public static extern void* _IS3ReadImageToRGB(void* Source, uint* Width, uint* Height);
 
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern void* _IS3OpenFileSource(sbyte* p0);
+    public static extern void* _IS3OpenFileSource(sbyte* Filename);
 
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern void* @new(uint p0);
@@ -63,14 +63,14 @@ internal unsafe class Module
     /// </summary>
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern int _IS3QuickRotateImageInPlace(byte* p0, uint p1, uint p2, uint p3, uint p4);
+    public static extern int _IS3QuickRotateImageInPlace(byte* Image, uint Width, uint Height, uint Direction, uint BytesPerPixel);
 
     /// <summary>
     /// The first argument holds allocation flags. 0 is passed here.
     /// </summary>
     [DllImport("kernel32.dll")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern void* GlobalAlloc(uint p0, uint p1);
+    public static extern void* GlobalAlloc(uint Flags, uint Size);
 
     /// <summary>
     /// Takes source and destination buffers with their own widths, heights and strides. The last
@@ -78,63 +78,63 @@ internal unsafe class Module
     /// </summary>
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern int _IS3ResizeImage(byte* p0, uint p1, uint p2, uint p3, byte* p4, uint p5, uint p6, uint p7, uint p8);
+    public static extern int _IS3ResizeImage(byte* Source, uint SourceWidth, uint SourceHeight, uint SourceRowStride, byte* Dest, uint DestWidth, uint DestHeight, uint DestRowStride, uint BytesPerPixel);
 
     /// <summary>
     /// Every opened destination must be closed after writing so that the file is completed.
     /// </summary>
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern uint _IS3CloseDest(void* p0);
+    public static extern uint _IS3CloseDest(void* Dest);
 
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern int _IS3JPGTransform(void* p0, void* p1, uint p2);
+    public static extern int _IS3JPGTransform(void* Source, void* Dest, uint Transform);
 
     /// <summary>
     /// Returns null when the file cannot be opened. Callers check this before writing.
     /// </summary>
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern void* _IS3OpenFileDest(sbyte* p0, int p1);
+    public static extern void* _IS3OpenFileDest(sbyte* Filename, int p1);
 
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern int _IS3GetImageChannelHistograms(byte* p0, uint p1, uint p2, uint p3, uint p4, uint** p5);
+    public static extern int _IS3GetImageChannelHistograms(byte* Image, uint Width, uint Height, uint BytesPerPixel, uint RowStride, uint** Histograms);
 
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern int _IS3GetBrightnessHistogram(byte* p0, uint p1, uint p2, uint p3, uint p4, uint* p5, uint p6);
+    public static extern int _IS3GetBrightnessHistogram(byte* Image, uint Width, uint Height, uint BytesPerPixel, uint RowStride, uint* Histogram, uint p6);
 
     [DllImport("msvcrt.dll")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern void* malloc(uint p0);
+    public static extern void* malloc(uint Size);
 
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern uint _IS3WriteTIFF(void* p0, byte* p1, uint p2, uint p3, uint p4, tagRGBQUAD* p5, uint p6, ISDPIStruct_t* p7, uint p8);
+    public static extern uint _IS3WriteTIFF(void* Dest, byte* Image, uint Width, uint Height, uint BitsPerPixel, tagRGBQUAD* Palette, uint p6, ISDPIStruct_t* Dpi, uint p8);
 
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern uint _IS3WritePSD(void* p0, byte* p1, uint p2, uint p3, uint p4, tagRGBQUAD* p5, uint p6);
+    public static extern uint _IS3WritePSD(void* Dest, byte* Image, uint Width, uint Height, uint BitsPerPixel, tagRGBQUAD* Palette, uint p6);
 
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern uint _IS3WritePNG(void* p0, byte* p1, uint p2, uint p3, uint p4, uint p5, uint p6, tagRGBQUAD* p7, uint p8, double p9, ISDPIStruct_t* p10, uint p11);
+    public static extern uint _IS3WritePNG(void* Dest, byte* Image, uint Width, uint Height, uint RowStride, uint BitsPerChannel, uint p6, tagRGBQUAD* Palette, uint p8, double p9, ISDPIStruct_t* Dpi, uint p11);
 
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern uint _IS3WriteJPG(void* p0, byte* p1, uint p2, uint p3, uint p4, uint p5, ISDPIStruct_t* p6, uint p7);
+    public static extern uint _IS3WriteJPG(void* Dest, byte* Image, uint Width, uint Height, uint Quality, uint BitsPerPixel, ISDPIStruct_t* Dpi, uint p7);
 
     /// <summary>
     /// Reads from the first buffer and writes to a separate output buffer. Zero means failure.
     /// </summary>
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern int _IS3UnsharpMaskImage(byte* p0, uint p1, uint p2, uint p3, uint p4, byte* p5, uint p6, uint p7, double p8, double p9, uint p10);
+    public static extern int _IS3UnsharpMaskImage(byte* Source, uint Width, uint Height, uint BytesPerPixel, uint SourceRowStride, byte* Dest, uint DestRowStride, uint Threshold, double Amount, double Radius, uint p10);
 
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern int _IS3EXIFRelease(void* p0);
+    public static extern int _IS3EXIFRelease(void* Exif);
 
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern sbyte* strtok(sbyte* p0, sbyte* p1);
@@ -151,7 +151,7 @@ internal unsafe class Module
 
     [DllImport("ImgSource")]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
-    public static extern void* _SARAW_ReadRAW(void* p0, uint* p1, uint* p2, uint p3, double p4, double p5, double p6, double p7, uint p8);
+    public static extern void* _SARAW_ReadRAW(void* Source, uint* Width, uint* Height, uint BitsPerPixel, double p4, double p5, double p6, double p7, uint p8);
 
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged), SuppressUnmanagedCodeSecurity]
     public static extern int _SARAW_SetImgSourceHooks(void* p0);
