@@ -64,7 +64,7 @@ namespace ShotKeeper
 		private System.Windows.Forms.Button button4;
 		private System.Windows.Forms.Button button5;
 		/// <summary>
-		/// Stays false until Form1_Load finishes, so combo changes made during start-up do not
+		/// Stays false until Mainwin_Load finishes, so combo changes made during start-up do not
 		/// trigger a photo query.
 		/// </summary>
 		private bool m_Loaded = false;
@@ -526,7 +526,7 @@ namespace ShotKeeper
 			this.item_2732.Style = DevComponents.DotNetBar.eDotNetBarStyle.Office2003;
 			this.item_2732.Text = "Add";
 			this.item_2732.Tooltip = "Add new category";
-			this.item_2732.Click += new System.EventHandler(this.nsButton1_Click);
+			this.item_2732.Click += new System.EventHandler(this.AddCategoryButton_Click);
 			// 
 			// item_2733
 			// 
@@ -537,7 +537,7 @@ namespace ShotKeeper
 			this.item_2733.Style = DevComponents.DotNetBar.eDotNetBarStyle.Office2003;
 			this.item_2733.Text = "Delete";
 			this.item_2733.Tooltip = "Delete selected category";
-			this.item_2733.Click += new System.EventHandler(this.nsButton2_Click);
+			this.item_2733.Click += new System.EventHandler(this.DeleteCategoryButton_Click);
 			// 
 			// item_2734
 			// 
@@ -548,7 +548,7 @@ namespace ShotKeeper
 			this.item_2734.Style = DevComponents.DotNetBar.eDotNetBarStyle.Office2003;
 			this.item_2734.Text = "Assign";
 			this.item_2734.Tooltip = "Assign selected photo(s) to selected category";
-			this.item_2734.Click += new System.EventHandler(this.nsButton3_Click);
+			this.item_2734.Click += new System.EventHandler(this.AssignButton_Click);
 			// 
 			// item_2735
 			// 
@@ -558,7 +558,7 @@ namespace ShotKeeper
 			this.item_2735.Style = DevComponents.DotNetBar.eDotNetBarStyle.Office2003;
 			this.item_2735.Text = "up";
 			this.item_2735.Tooltip = "Move category up";
-			this.item_2735.Click += new System.EventHandler(this.nsButton10_Click);
+			this.item_2735.Click += new System.EventHandler(this.CategoryUpButton_Click);
 			// 
 			// item_2814
 			// 
@@ -568,7 +568,7 @@ namespace ShotKeeper
 			this.item_2814.Style = DevComponents.DotNetBar.eDotNetBarStyle.Office2003;
 			this.item_2814.Text = "down";
 			this.item_2814.Tooltip = "Move category down";
-			this.item_2814.Click += new System.EventHandler(this.nsButton11_Click);
+			this.item_2814.Click += new System.EventHandler(this.CategoryDownButton_Click);
 			// 
 			// groupBox1
 			// 
@@ -614,7 +614,7 @@ namespace ShotKeeper
 			this.buttonItem1.Style = DevComponents.DotNetBar.eDotNetBarStyle.Office2003;
 			this.buttonItem1.Text = "Categories";
 			this.buttonItem1.Tooltip = "Categories";
-			this.buttonItem1.Click += new System.EventHandler(this.tabControl2_SelectedIndexChanged);
+			this.buttonItem1.Click += new System.EventHandler(this.NavigationButton_Click);
 			// 
 			// navigationPanePanel3
 			// 
@@ -657,7 +657,7 @@ namespace ShotKeeper
 			this.buttonItem3.Style = DevComponents.DotNetBar.eDotNetBarStyle.Office2003;
 			this.buttonItem3.Text = "Search";
 			this.buttonItem3.Tooltip = "Search";
-			this.buttonItem3.Click += new System.EventHandler(this.tabControl2_SelectedIndexChanged);
+			this.buttonItem3.Click += new System.EventHandler(this.NavigationButton_Click);
 			// 
 			// navigationPanePanel2
 			// 
@@ -739,7 +739,7 @@ namespace ShotKeeper
 			this.item_2921.Name = "item_2921";
 			this.item_2921.Style = DevComponents.DotNetBar.eDotNetBarStyle.Office2003;
 			this.item_2921.Text = "Connect";
-			this.item_2921.Click += new System.EventHandler(this.nsButton12_Click);
+			this.item_2921.Click += new System.EventHandler(this.ConnectButton_Click);
 			// 
 			// item_2922
 			// 
@@ -749,7 +749,7 @@ namespace ShotKeeper
 			this.item_2922.Name = "item_2922";
 			this.item_2922.Style = DevComponents.DotNetBar.eDotNetBarStyle.Office2003;
 			this.item_2922.Text = "Remove";
-			this.item_2922.Click += new System.EventHandler(this.nsButton13_Click);
+			this.item_2922.Click += new System.EventHandler(this.RemoveConnectionButton_Click);
 			// 
 			// buttonItem2
 			// 
@@ -760,7 +760,7 @@ namespace ShotKeeper
 			this.buttonItem2.Style = DevComponents.DotNetBar.eDotNetBarStyle.Office2003;
 			this.buttonItem2.Text = "Connected Photos";
 			this.buttonItem2.Tooltip = "Connected Photos";
-			this.buttonItem2.Click += new System.EventHandler(this.tabControl2_SelectedIndexChanged);
+			this.buttonItem2.Click += new System.EventHandler(this.NavigationButton_Click);
 			// 
 			// item_3034
 			// 
@@ -784,7 +784,7 @@ namespace ShotKeeper
 			this.Name = "Mainwin";
 			this.Text = "ShotKeeper - No Catalog Loaded";
 			this.Closing += new System.ComponentModel.CancelEventHandler(this.Mainwin_Closing);
-			this.Load += new System.EventHandler(this.Form1_Load);
+			this.Load += new System.EventHandler(this.Mainwin_Load);
 			this.panel1.ResumeLayout(false);
 			this.navigationPane1.ResumeLayout(false);
 			this.navigationPanePanel1.ResumeLayout(false);
@@ -802,7 +802,7 @@ namespace ShotKeeper
 		[STAThread]
 		static void Main() 
 		{
-			// Form1_Load does the real start-up work: config, catalogue, plug-ins and the file
+			// Mainwin_Load does the real start-up work: config, catalogue, plug-ins and the file
 			// watcher.
 			Application.Run(new Mainwin());
 		}
@@ -862,7 +862,7 @@ namespace ShotKeeper
 				}
 
 				// add rating where clause
-				if( ((ComboBoxItem)(object)dotNetBarManager1.GetItem("item_987")).SelectedIndex > 0)
+				if( ((ComboBoxItem)dotNetBarManager1.GetItem("item_987")).SelectedIndex > 0)
 				{
 					if (!addedWhereClause)
 					{
@@ -874,7 +874,7 @@ namespace ShotKeeper
 				
 					sql += "(Rating ";
 					// Mode 1 is at least, 2 is exactly, 3 is at most.
-					switch( ((ComboBoxItem)(object)dotNetBarManager1.GetItem("item_987")).SelectedIndex)
+					switch( ((ComboBoxItem)dotNetBarManager1.GetItem("item_987")).SelectedIndex)
 					{
 						case 1:
 							sql += ">= ";
@@ -888,7 +888,7 @@ namespace ShotKeeper
 					}
 					// The rating compared against is the index of the second combo. Index 3 with
 					// mode 1 gives "(Rating >= 3)".
-					sql +=  ((ComboBoxItem)(object)dotNetBarManager1.GetItem("item_1800")).SelectedIndex + ")";
+					sql +=  ((ComboBoxItem)dotNetBarManager1.GetItem("item_1800")).SelectedIndex + ")";
 				}
 		
 				// Caption, comments and path are grouped so the HAVING search fragment can refer
@@ -926,7 +926,7 @@ namespace ShotKeeper
 				// Options 0 to 2 sort by date, newest day first (0 and 1, with time ascending or
 				// descending) or oldest first (2). Options 3 to 6 sort by filename or by path and
 				// filename, descending first and then ascending.
-				int sortby = ((ComboBoxItem)(object)dotNetBarManager1.GetItem("item_856")).SelectedIndex;
+				int sortby = ((ComboBoxItem)dotNetBarManager1.GetItem("item_856")).SelectedIndex;
 				switch( sortby )
 				{
 					case 0:
@@ -1008,7 +1008,7 @@ namespace ShotKeeper
 		/// </summary>
 		private void LoadZoomSize()
 		{
-			zoomBar1.TickPosition = Convert.ToInt32( m_cfg.GetInt("ZoomFactor", 60) - 30);
+			zoomBar1.TickPosition = m_cfg.GetInt("ZoomFactor", 60) - 30;
 			// Zoom-out is disabled at tick 0 and zoom-in at TickMax.
 			dotNetBarManager1.GetItem("item_3072").Enabled = (zoomBar1.TickPosition != 0);
 			dotNetBarManager1.GetItem("item_3074").Enabled = (zoomBar1.TickPosition != zoomBar1.TickMax);
@@ -1024,11 +1024,11 @@ namespace ShotKeeper
 		/// <summary>
 		/// Rebuilds the secondary editor submenu from SecEditorCount and SecEditorname0..n-1. Every
 		/// entry shares the name "SecEditorClicked" and is told apart by its text in
-		/// menuItem53_Click.
+		/// SecondaryEditor_Click.
 		/// </summary>
 		private void MakeSecondaryEditorMenu()
 		{
-			ButtonItem menu1 = (ButtonItem)(object)dotNetBarManager1.GetItem("item_1431", true);
+			ButtonItem menu1 = (ButtonItem)dotNetBarManager1.GetItem("item_1431", true);
 
 			menu1.SubItems.Clear();
 
@@ -1069,7 +1069,7 @@ namespace ShotKeeper
 				// plugid counts in the same order LoadPlugins added entries, so it matches the ID
 				// embedded in the item name.
 				string itemid = GetPluginMenuitemId(plugid, ((SKPluginDefs.PluginMenuItem) pitem.m_Menuitems[0]).m_Id);
-				ButtonItem bitem = (ButtonItem)(object)dotNetBarManager1.GetItem(itemid, true);
+				ButtonItem bitem = (ButtonItem)dotNetBarManager1.GetItem(itemid, true);
 
 				switch(pitem.m_Plugin.GetPhotoNeeds())
 				{
@@ -1100,7 +1100,7 @@ namespace ShotKeeper
 			Microsoft.Win32.RegistryKey lmachine = Microsoft.Win32.Registry.LocalMachine;
 			Microsoft.Win32.RegistryKey plugKey = lmachine.CreateSubKey("Software\\ShotKeeper\\Plug-Ins");
 
-			ButtonItem menu1 = (ButtonItem)(object)dotNetBarManager1.GetItem("item_plugins");
+			ButtonItem menu1 = (ButtonItem)dotNetBarManager1.GetItem("item_plugins");
 			// The plug-in menu is shown only when at least one plug-in is registered.
 			menu1.Visible = plugKey.SubKeyCount > 0;
 
@@ -1511,12 +1511,12 @@ namespace ShotKeeper
 		/// </summary>
 		private void AdvFullViewerClosingDown(object sender, ClosingDownEventArgs  e)
 		{
-			AdvPhotoViewer winner = (AdvPhotoViewer)sender;
-			if (winner.FilesDeleted)
+			AdvPhotoViewer viewer = (AdvPhotoViewer)sender;
+			if (viewer.FilesDeleted)
 				UpdatePhotoView();
 
-			photoThumbnailView1.SetSelectionSinglePhoto(winner.ShowingID);
-			m_LastSelectedPhotoID = winner.ShowingID;	
+			photoThumbnailView1.SetSelectionSinglePhoto(viewer.ShowingID);
+			m_LastSelectedPhotoID = viewer.ShowingID;	
 		}
 
 		/// <summary>
@@ -1547,21 +1547,21 @@ namespace ShotKeeper
 		
 			Cursor.Current = Cursors.WaitCursor;
 
-			AdvPhotoViewer winner = new AdvPhotoViewer();
-			winner.ClosingDown += new AdvPhotoViewer.ClosingDownEventHandler(this.AdvFullViewerClosingDown);
-			winner.PhotoChanged += new AdvPhotoViewer.PhotoChangedEventHandler(this.AdvFullViewerPhotoChanged);
-			winner.Owner = this;
-			winner.SetCfg(m_cfg);
+			AdvPhotoViewer viewer = new AdvPhotoViewer();
+			viewer.ClosingDown += new AdvPhotoViewer.ClosingDownEventHandler(this.AdvFullViewerClosingDown);
+			viewer.PhotoChanged += new AdvPhotoViewer.PhotoChangedEventHandler(this.AdvFullViewerPhotoChanged);
+			viewer.Owner = this;
+			viewer.SetCfg(m_cfg);
 			ArrayList selarray = photoThumbnailView1.GetSelectedItemIDs;
 	
 			// With zero or one photo selected, the viewer gets the whole current list. With two or
 			// more, it gets only the selection.
 			if (selarray.Count < 2)
-				winner.Photos = photoThumbnailView1.PhotoIDsList; 
+				viewer.Photos = photoThumbnailView1.PhotoIDsList; 
 			else
-				winner.Photos = selarray;
+				viewer.Photos = selarray;
 			
-			winner.Show();
+			viewer.Show();
 
 			Cursor.Current = Cursors.Default;
 		}
@@ -1982,7 +1982,7 @@ namespace ShotKeeper
 
 
 
-		private void Form1_Load(object sender, System.EventArgs e)
+		private void Mainwin_Load(object sender, System.EventArgs e)
 		{
 
 			if (TrialCheck.IsExpired())
@@ -2005,10 +2005,10 @@ namespace ShotKeeper
 			// Combos are set before m_Loaded is true, so their change handlers do not query yet.
 			m_cfg.LoadWindowPos(this, false);
 
-			((ComboBoxItem)(object)dotNetBarManager1.GetItem("item_987")).SelectedIndex = 0;
-			((ComboBoxItem)(object)dotNetBarManager1.GetItem("item_1800")).SelectedIndex =0;
+			((ComboBoxItem)dotNetBarManager1.GetItem("item_987")).SelectedIndex = 0;
+			((ComboBoxItem)dotNetBarManager1.GetItem("item_1800")).SelectedIndex =0;
 			
-			((ComboBoxItem)(object)dotNetBarManager1.GetItem("item_856")).SelectedIndex = 0;
+			((ComboBoxItem)dotNetBarManager1.GetItem("item_856")).SelectedIndex = 0;
 
 			navigationPane1.NavigationBar.ConfigureItemVisible = false;
 
@@ -2017,11 +2017,11 @@ namespace ShotKeeper
 				dotNetBarManager1.LayoutDefinition = tb;
 
 			navigationPane1.NavigationBarHeight = m_cfg.GetInt("NavBarHeight", 500);
-			((ButtonItem)(object)dotNetBarManager1.GetItem("item_922")).Checked = (m_cfg.GetInt("ShowDetails", 1) != 1);
+			((ButtonItem)dotNetBarManager1.GetItem("item_922")).Checked = (m_cfg.GetInt("ShowDetails", 1) != 1);
 			// The handler toggles the item, so the item was first set to the opposite of the saved
 			// value. A saved ShowDetails of 1 sets it unchecked, and the toggle then checks it and
 			// shows details.
-			checkBox1_CheckedChanged(); 
+			Details_Click(); 
 		  
 
 			LoadZoomSize();
@@ -2093,7 +2093,7 @@ namespace ShotKeeper
 		/// </summary>
 		private void Mainwin_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			// An expired trial exits from Form1_Load before any settings are loaded.
+			// An expired trial exits from Mainwin_Load before any settings are loaded.
 			if (m_cfg == null)
 				return;
 			SaveFloatingWindows();
@@ -2101,7 +2101,7 @@ namespace ShotKeeper
 			SaveZoomSize();
 			
 			m_cfg.SaveWindowPos(this); 
-			m_cfg.UpdateValue("ShowDetails", (((ButtonItem)(object)dotNetBarManager1.GetItem("item_922")).Checked ? 1 : 0));
+			m_cfg.UpdateValue("ShowDetails", (((ButtonItem)dotNetBarManager1.GetItem("item_922")).Checked ? 1 : 0));
 
 			m_cfg.UpdateValue("toolbars", dotNetBarManager1.LayoutDefinition);
 			m_cfg.UpdateValue("NavBarHeight", navigationPane1.NavigationBar.Height);
@@ -2110,7 +2110,7 @@ namespace ShotKeeper
 		// event handlers
 
 
-		private void menuItem4_Click()
+		private void Options_Click()
 		{
 			OptionsDlg od = new OptionsDlg();
 			od.SetCfg(m_cfg);
@@ -2131,7 +2131,7 @@ namespace ShotKeeper
 		/// <summary>
 		/// Zoom out by 5 ticks, clamped at 0.
 		/// </summary>
-		private void button1_Click()
+		private void ZoomOut_Click()
 		{
 			if (zoomBar1.TickPosition < 5)
 				zoomBar1.TickPosition = 0;
@@ -2142,7 +2142,7 @@ namespace ShotKeeper
 		/// <summary>
 		/// Zoom in by 5 ticks, clamped at TickMax.
 		/// </summary>
-		private void button2_Click()
+		private void ZoomIn_Click()
 		{
 			if (zoomBar1.TickPosition + 5 > zoomBar1.TickMax)
 				zoomBar1.TickPosition = zoomBar1.TickMax;
@@ -2228,10 +2228,10 @@ namespace ShotKeeper
 		/// Toggles the details item and shows or hides details to match. It is called both on click
 		/// and once at start-up.
 		/// </summary>
-		private void checkBox1_CheckedChanged()
+		private void Details_Click()
 		{
-			((ButtonItem)(object)dotNetBarManager1.GetItem("item_922")).Checked = !((ButtonItem)(object)dotNetBarManager1.GetItem("item_922")).Checked; 
-			photoThumbnailView1.ShowDetails = ((ButtonItem)(object)dotNetBarManager1.GetItem("item_922")).Checked; 
+			((ButtonItem)dotNetBarManager1.GetItem("item_922")).Checked = !((ButtonItem)dotNetBarManager1.GetItem("item_922")).Checked; 
+			photoThumbnailView1.ShowDetails = ((ButtonItem)dotNetBarManager1.GetItem("item_922")).Checked; 
 		}
 
 		private void treeView1_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e)
@@ -2331,17 +2331,17 @@ namespace ShotKeeper
 
 		
 
-		private void menuItem7_Click()
+		private void NewCategory_Click()
 		{
 			CreateNewCategory();
 		}
 
-		private void menuItem8_Click()
+		private void DeleteCategory_Click()
 		{
 			DeleteCategory();
 		}
 
-		private void menuItem9_Click()
+		private void RenameCategory_Click()
 		{
 			treeView1.SelectedNode.BeginEdit();
 		}
@@ -2515,7 +2515,7 @@ namespace ShotKeeper
 		/// Camera import. When the source or target path is missing, it opens options and retries
 		/// after OK, so Cancel ends the loop.
 		/// </summary>
-		private void menuItem13_Click()
+		private void ImportFromCamera_Click()
 		{
 			string importPath = m_cfg.GetString("ImageImportFromPath", "");
 			
@@ -2527,7 +2527,7 @@ namespace ShotKeeper
 				dlg.SetCfg(m_cfg);
 				if (dlg.ShowDialog() == DialogResult.OK)
 				{
-					menuItem13_Click();
+					ImportFromCamera_Click();
 				}
 				
 				return;
@@ -2543,7 +2543,7 @@ namespace ShotKeeper
 				dlg.SetCfg(m_cfg);
 				if (dlg.ShowDialog() == DialogResult.OK)
 				{
-					menuItem13_Click();
+					ImportFromCamera_Click();
 				}
 				
 				return;
@@ -2552,15 +2552,15 @@ namespace ShotKeeper
 			ImportProgressDlg dlg2 = new ImportProgressDlg();
 			dlg2.SetCfg(m_cfg);
 			dlg2.ImportFromPath = importPath;
-			// Camera import copies files into the import folder. Folder import in menuItem14_Click
-			// leaves files in place.
+			// Camera import copies files into the import folder. Folder import in
+			// ImportFromFolder_Click leaves files in place.
 			dlg2.CopyFiles = true;
 			dlg2.ShowDialog();
 			
 			UpdatePhotoView();
 		}
 
-		private void menuItem14_Click()
+		private void ImportFromFolder_Click()
 		{
 			string path = m_cfg.GetString("LastDiskImportPath");
 			if (path != "")
@@ -2600,35 +2600,35 @@ namespace ShotKeeper
 				}
 			}
 
-			// Digit keys 0 to 5 on the main row (key codes 48 to 53) or the keypad (96 to 101) set
-			// that rating on the selected photos.
+			// Digit keys 0 to 5 on the main row or the keypad set that rating on the selected
+			// photos.
 			if ((e.KeyValue >= Convert.ToInt32(Keys.NumPad0) && e.KeyValue <= Convert.ToInt32(Keys.NumPad5)) || (e.KeyValue >= Convert.ToInt32(Keys.D0) && e.KeyValue <= Convert.ToInt32(Keys.D5)))
 			{
 				int val = 1;
 				switch(e.KeyValue)
 				{
-					case 48:
-					case 96:
+					case (int)Keys.D0:
+					case (int)Keys.NumPad0:
 						val = 0;
 						break;
-					case 49:
-					case 97:
+					case (int)Keys.D1:
+					case (int)Keys.NumPad1:
 						val = 1;
 						break;
-					case 50:
-					case 98:
+					case (int)Keys.D2:
+					case (int)Keys.NumPad2:
 						val = 2;
 						break;
-					case 51:
-					case 99:
+					case (int)Keys.D3:
+					case (int)Keys.NumPad3:
 						val = 3;
 						break;
-					case 52:
-					case 100:
+					case (int)Keys.D4:
+					case (int)Keys.NumPad4:
 						val = 4;
 						break;
-					case 53:
-					case 101:
+					case (int)Keys.D5:
+					case (int)Keys.NumPad5:
 						val = 5;
 						break;
 				}
@@ -2642,11 +2642,11 @@ namespace ShotKeeper
 		}
 		
 
-		private void menuItem2_Click() {Close();}
+		private void Exit_Click() {Close();}
 
-		private void nsButton1_Click(object sender, System.EventArgs e)	{CreateNewCategory();}
-		private void nsButton2_Click(object sender, System.EventArgs e)	{DeleteCategory();}
-		private void nsButton3_Click(object sender, System.EventArgs e)	{AssignSelectedCategoryToSelectedPhotos();}
+		private void AddCategoryButton_Click(object sender, System.EventArgs e)	{CreateNewCategory();}
+		private void DeleteCategoryButton_Click(object sender, System.EventArgs e)	{DeleteCategory();}
+		private void AssignButton_Click(object sender, System.EventArgs e)	{AssignSelectedCategoryToSelectedPhotos();}
 		
 
 		
@@ -2655,7 +2655,7 @@ namespace ShotKeeper
 		/// The window may have been closed and disposed. Using it then throws, and a fresh window
 		/// is created instead.
 		/// </summary>
-		private void menuItem12_Click()
+		private void PhotoProperties_Click()
 		{
 
 			try
@@ -2678,7 +2678,7 @@ namespace ShotKeeper
 		}
 
 
-		private void menuItem15_Click()
+		private void Histogram_Click()
 		{
 			try
 			{
@@ -2701,7 +2701,7 @@ namespace ShotKeeper
 		/// <summary>
 		/// Guarded because start-up sets the sort combo before the catalogue is loaded.
 		/// </summary>
-		private void comboBox1_SelectedIndexChanged()
+		private void SortBy_SelectedIndexChanged()
 		{
 			if (m_Loaded) 
 				UpdatePhotoView();
@@ -2710,12 +2710,12 @@ namespace ShotKeeper
 		
 
 
-		private void menuItem16_Click()
+		private void AssignToCategory_Click()
 		{
 			this.AssignSelectedCategoryToSelectedPhotos();
 		}
 
-		private void menuItem17_Click()
+		private void Refresh_Click()
 
 		{
 			int oldpos = photoThumbnailView1.ScrollPos;
@@ -2731,7 +2731,7 @@ namespace ShotKeeper
 		/// Copies the full-size file of the last selected photo to the clipboard, with the data
 		/// kept after exit.
 		/// </summary>
-		private void menuItem21_Click()
+		private void CopyToClipboard_Click()
 		{
 			try
 			{
@@ -2807,7 +2807,7 @@ namespace ShotKeeper
 		/// Categories of the current catalogue are saved before the tree is replaced by the chosen
 		/// file.
 		/// </summary>
-		private void menuItem23_Click()
+		private void OpenCatalog_Click()
 		{
 			SaveCategories();
 			Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures)+"\\ShotKeeper"); 
@@ -2823,7 +2823,7 @@ namespace ShotKeeper
 		}
 
 
-		private void menuItem24_Click()
+		private void NewCatalog_Click()
 		{
 			SaveCategories();
 			Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures)+"\\ShotKeeper"); 
@@ -2843,7 +2843,7 @@ namespace ShotKeeper
 			}
 		}
 
-		private void menuItem27_Click()
+		private void Edit_Click()
 		{
 			string file = SharedFunctions.GetFullPhotoFilenameFromDBID(m_cfg, m_LastSelectedPhotoID);
 			if (file == null)
@@ -2864,7 +2864,7 @@ namespace ShotKeeper
 			}
 		}
 
-		private void menuItem28_Click()
+		private void EditWithMyEditor_Click()
 		{
 			string editor = m_cfg.GetString("UserEditor", ""); 
 			if (editor == "")
@@ -2877,7 +2877,7 @@ namespace ShotKeeper
 				if (dlg.ShowDialog() == DialogResult.OK)
 				{
 
-					menuItem28_Click();
+					EditWithMyEditor_Click();
 				}
 				return;
 			}
@@ -3058,7 +3058,7 @@ namespace ShotKeeper
 		}
 
 
-		private void menuItem29_Click()
+		private void Export_Click()
 		{
 			ExportDlg export = new ExportDlg();
 			export.SetCfg(m_cfg);
@@ -3066,7 +3066,7 @@ namespace ShotKeeper
 			export.ShowDialog();
 		}
 
-		private void menuItem30_Click()
+		private void ImportSinglePhoto_Click()
 		{
 			openFileDialog2.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
 			if (openFileDialog2.ShowDialog() == DialogResult.OK)
@@ -3089,7 +3089,7 @@ namespace ShotKeeper
 			}
 		}
 
-		private void menuItem31_Click()
+		private void RemoveFromCategory_Click()
 		{
 			try
 			{
@@ -3112,20 +3112,20 @@ namespace ShotKeeper
 		}
 
 	
-		private void menuItem42_Click()
+		private void About_Click()
 		{
 			AboutDlg about = new AboutDlg();
 			about.ShowDialog();
 		}
 
-		private void menuItem43_Click()
+		private void MoveFiles_Click()
 		{
 			MoveFilesDlg move = new MoveFilesDlg();
 			move.SetCfg(m_cfg);
 			move.ShowDialog();
 		}
 
-		private void menuItem44_Click()
+		private void WebSite_Click()
 		{
 			System.Diagnostics.Process.Start("http://www.photo-catalog.example");
 		}
@@ -3138,7 +3138,7 @@ namespace ShotKeeper
 		/// Rotates the file on disk without re-encoding, then rebuilds its stored thumbnail. Only
 		/// the ".jpg" extension is accepted.
 		/// </summary>
-		private void menuItem46_Click()
+		private void RotateRight_Click()
 		{
 			Cursor.Current = Cursors.WaitCursor;
 
@@ -3163,7 +3163,7 @@ namespace ShotKeeper
 		}
 
 
-		private void menuItem47_Click()
+		private void RotateLeft_Click()
 		{
 
 			Cursor.Current = Cursors.WaitCursor;
@@ -3188,13 +3188,13 @@ namespace ShotKeeper
 			Cursor.Current = Cursors.Default;
 		}
 
-		private void menuItem20_Click()
+		private void Help_Click()
 		{
 			System.Diagnostics.Process.Start(Application.StartupPath + "\\skhelp.htm");
 			
 		}
 
-		private void menuItem48_Click()
+		private void SyncFolder_Click()
 		{
 			SyncFolderDbDlg syncdlg = new SyncFolderDbDlg();
 			syncdlg.SetCfg(m_cfg);
@@ -3212,10 +3212,10 @@ namespace ShotKeeper
 		/// <summary>
 		/// The rating value combo is enabled only when a rating mode other than "none" is chosen.
 		/// </summary>
-		private void comboBox2_SelectedIndexChanged() {if (m_Loaded) {ComboBoxItem yearareacmb = (ComboBoxItem)(object)dotNetBarManager1.GetItem("item_987"); ComboBoxItem yearsubareacmb = (ComboBoxItem)(object)dotNetBarManager1.GetItem("item_1800"); yearsubareacmb.Enabled = yearareacmb.SelectedIndex > 0; UpdatePhotoView();}}
+		private void RatingFilter_SelectedIndexChanged() {if (m_Loaded) {ComboBoxItem ratingmodecmb = (ComboBoxItem)dotNetBarManager1.GetItem("item_987"); ComboBoxItem ratingvaluecmb = (ComboBoxItem)dotNetBarManager1.GetItem("item_1800"); ratingvaluecmb.Enabled = ratingmodecmb.SelectedIndex > 0; UpdatePhotoView();}}
 
 
-		private void nsButton12_Click(object sender, System.EventArgs e)
+		private void ConnectButton_Click(object sender, System.EventArgs e)
 		{
 			ConnectPhotos();
 		}
@@ -3233,7 +3233,7 @@ namespace ShotKeeper
 		/// Switching to the connected-photos panel refreshes it, but only for a single selected
 		/// photo.
 		/// </summary>
-		private void tabControl2_SelectedIndexChanged(object sender, EventArgs e)
+		private void NavigationButton_Click(object sender, EventArgs e)
 		{
 			if (navigationPane1.SelectedPanel.Name == "navigationPanePanel2")
 			{
@@ -3246,7 +3246,7 @@ namespace ShotKeeper
 		/// Regenerates the stored thumbnails of the selected photos. A failure on one photo does
 		/// not stop the rest.
 		/// </summary>
-		private void menuItem49_Click()
+		private void RegenerateThumbnails_Click()
 		{
 			Cursor.Current = Cursors.WaitCursor;
 			DBUtils db = new DBUtils(m_cfg);
@@ -3276,7 +3276,7 @@ namespace ShotKeeper
 		/// Copies the last selected photo to a new file, adds it to the catalogue linked to the
 		/// original, and opens the copy in the user's editor.
 		/// </summary>
-		private void menuItem50_Click()
+		private void CopyAndEdit_Click()
 		{
 			try
 			{
@@ -3294,7 +3294,7 @@ namespace ShotKeeper
 					if (dlg.ShowDialog() == DialogResult.OK)
 					{
 
-						menuItem50_Click();
+						CopyAndEdit_Click();
 					}
 					Cursor.Current = Cursors.Default;
 
@@ -3317,7 +3317,7 @@ namespace ShotKeeper
 						dlg.tabControl1.SelectedIndex = 2;  
 						if (dlg.ShowDialog() == DialogResult.OK)
 						{
-							menuItem50_Click();
+							CopyAndEdit_Click();
 						}
 						Cursor.Current = Cursors.Default;
 						return;
@@ -3447,7 +3447,7 @@ namespace ShotKeeper
 		/// Moves the selected category up one place among its siblings. At top level the node at
 		/// index 1 does not move, so the first root node stays first.
 		/// </summary>
-		private void nsButton10_Click(object sender, System.EventArgs e)
+		private void CategoryUpButton_Click(object sender, System.EventArgs e)
 		{
 			TreeNode node= treeView1.SelectedNode;
 
@@ -3475,7 +3475,7 @@ namespace ShotKeeper
 		/// <summary>
 		/// Moves the selected category down one place. The button is disabled for the last sibling.
 		/// </summary>
-		private void nsButton11_Click(object sender, System.EventArgs e)
+		private void CategoryDownButton_Click(object sender, System.EventArgs e)
 		{
 			TreeNode node= treeView1.SelectedNode;
 			
@@ -3506,7 +3506,7 @@ namespace ShotKeeper
 				item_2922.Enabled = false;
 		}
 
-		private void nsButton13_Click(object sender, System.EventArgs e)
+		private void RemoveConnectionButton_Click(object sender, System.EventArgs e)
 		{
 			DBUtils db = new DBUtils(m_cfg);
 			db.Connect();
@@ -3522,7 +3522,7 @@ namespace ShotKeeper
 		/// The secondary editor is found by the clicked menu text. Entries with the same name each
 		/// launch their editor.
 		/// </summary>
-		private void menuItem53_Click(string editor)
+		private void SecondaryEditor_Click(string editor)
 		{
 			int scount = m_cfg.GetInt("SecEditorCount", 0);
 
@@ -3715,147 +3715,147 @@ namespace ShotKeeper
 			switch (item.Name)
 			{
 				case "item_736":
-					menuItem20_Click();
+					Help_Click();
 					break;
 				case "item_737":
-					menuItem44_Click();
+					WebSite_Click();
 					break;
 				case "item_738":
-					menuItem42_Click();
+					About_Click();
 					break;
 				case "item_726":
-					menuItem12_Click();
+					PhotoProperties_Click();
 					break;
 				case "item_725":
-					menuItem15_Click();
+					Histogram_Click();
 					break;
 				case "item_735":
-					menuItem17_Click();
+					Refresh_Click();
 					break;
 				case "item_722":
-					menuItem46_Click();
+					RotateRight_Click();
 					break;
 				case "item_723":
-					menuItem47_Click();
+					RotateLeft_Click();
 					break;
 				case "item_724":
-					menuItem4_Click();
+					Options_Click();
 					break;
 				case "item_643":
-					menuItem16_Click();
+					AssignToCategory_Click();
 					break;
 				case "item_644":
-					menuItem31_Click();
+					RemoveFromCategory_Click();
 					break;
 				case "item_645":
-					menuItem21_Click();
+					CopyToClipboard_Click();
 					break;
 				case "item_646":
-					menuItem27_Click();
+					Edit_Click();
 					break;
 				case "item_647":
-					menuItem28_Click();
+					EditWithMyEditor_Click();
 					break;
 				case "item_648":
-					menuItem50_Click();
+					CopyAndEdit_Click();
 					break;
 				
 				case "item_481":
-					this.menuItem2_Click();
+					this.Exit_Click();
 					break;
 				case "item_391":
-					this.menuItem23_Click();
+					this.OpenCatalog_Click();
 					break;
 				case "item_392":
-					this.menuItem24_Click();
+					this.NewCatalog_Click();
 					break;
 				case "item_393":
-					this.menuItem29_Click();
+					this.Export_Click();
 					break;
 				case "item_479":
-					this.menuItem43_Click();
+					this.MoveFiles_Click();
 					break;
 				case "item_480":
-					this.menuItem48_Click();
+					this.SyncFolder_Click();
 					break;
 				case "item_1093":
-					this.menuItem13_Click();
+					this.ImportFromCamera_Click();
 					break;
 				case "item_1229":
-					this.menuItem14_Click();
+					this.ImportFromFolder_Click();
 					break;
 				case "item_1230":
-					this.menuItem30_Click();
+					this.ImportSinglePhoto_Click();
 					break;
 				case "item_903":
-					this.menuItem7_Click();
+					this.NewCategory_Click();
 					break;
 				case "item_914":
-					this.menuItem8_Click();
+					this.DeleteCategory_Click();
 					break;
 				case "item_925":
-					this.menuItem9_Click();
+					this.RenameCategory_Click();
 					break;
 				case "item_1365":
-					this.menuItem16_Click();
+					this.AssignToCategory_Click();
 					break;
 				case "item_1376":
-					this.menuItem31_Click();
+					this.RemoveFromCategory_Click();
 					break;
 				case "item_1387":
-					this.menuItem21_Click();
+					this.CopyToClipboard_Click();
 					break;
 				case "item_1398":
-					this.menuItem27_Click();
+					this.Edit_Click();
 					break;
 				case "item_1409":
-					this.menuItem28_Click();
+					this.EditWithMyEditor_Click();
 					break;
 				case "item_1420":
-					this.menuItem50_Click();
+					this.CopyAndEdit_Click();
 					break;
 				case "item_1442":
-					this.menuItem29_Click();
+					this.Export_Click();
 					break;
 				case "item_1453":
-					this.menuItem49_Click();
+					this.RegenerateThumbnails_Click();
 					break;
 				case "SecEditorClicked":
-					this.menuItem53_Click(item.Text);
+					this.SecondaryEditor_Click(item.Text);
 					break;
 				case "item_987":
 				case "item_1800":
-					comboBox2_SelectedIndexChanged();
+					RatingFilter_SelectedIndexChanged();
 					break;
 				case "item_856":
-					comboBox1_SelectedIndexChanged();
+					SortBy_SelectedIndexChanged();
 					break;
 				case "item_3072":
-					button1_Click();
+					ZoomOut_Click();
 					break;
 				case "item_3074":
-					button2_Click();
+					ZoomIn_Click();
 					break;
 				case "item_922":
-					checkBox1_CheckedChanged();
+					Details_Click();
 					break;
 				case "item_1313":
-					this.menuItem13_Click();
+					this.ImportFromCamera_Click();
 					break;
 				case "item_1314":
-					this.menuItem14_Click();
+					this.ImportFromFolder_Click();
 					break;
 				case "item_1315":
-					this.menuItem12_Click();
+					this.PhotoProperties_Click();
 					break;
 				case "item_1316":
-					this.menuItem15_Click();
+					this.Histogram_Click();
 					break;
 				case "item_1317":
-					this.menuItem46_Click();
+					this.RotateRight_Click();
 					break;
 				case "item_1318":
-					this.menuItem47_Click();
+					this.RotateLeft_Click();
 					break;
 			}
 		

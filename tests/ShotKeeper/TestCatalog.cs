@@ -126,7 +126,7 @@ namespace ShotKeeper.Tests
 			Directory.Delete(m_Dir, true);
 		}
 
-		// The settings file as Form1_Load names it.
+		// The settings file as Mainwin_Load names it.
 		protected static ConfigManager Settings()
 		{
 			return new ConfigManager(Path.GetDirectoryName(Application.UserAppDataPath) + "\\ShotKeeper.Config");
