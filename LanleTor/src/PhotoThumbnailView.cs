@@ -252,8 +252,8 @@ namespace LanleTor
 						PhotoInfo actualphoto = (PhotoInfo)m_PhotoInfos[(photonumber - 1 + m_TopPhotoIndex)];
 						if (m_ShowDetails == true)
 						{
-							g.DrawString(actualphoto.m_FileName, m_DetailsFont, brush, (RectangleF)new Rectangle(x * m_PlaceholderSize.Width + 5, y * m_PlaceholderSize.Height + m_VertMargin + m_ThumbnailSize, m_PlaceholderSize.Width - 10, 30), m_StringFormat);							
-							g.DrawString(actualphoto.m_Date, m_DetailsFont, brush, (RectangleF)new Rectangle(x * m_PlaceholderSize.Width + 5, y * m_PlaceholderSize.Height + m_VertMargin + m_ThumbnailSize + 15, m_PlaceholderSize.Width - 10, 30), m_StringFormat);
+							g.DrawString(actualphoto.m_FileName, m_DetailsFont, brush, new Rectangle(x * m_PlaceholderSize.Width + 5, y * m_PlaceholderSize.Height + m_VertMargin + m_ThumbnailSize, m_PlaceholderSize.Width - 10, 30), m_StringFormat);							
+							g.DrawString(actualphoto.m_Date, m_DetailsFont, brush, new Rectangle(x * m_PlaceholderSize.Width + 5, y * m_PlaceholderSize.Height + m_VertMargin + m_ThumbnailSize + 15, m_PlaceholderSize.Width - 10, 30), m_StringFormat);
 						}
 						
 						//Only draw image if it is within the list

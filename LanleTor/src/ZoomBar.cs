@@ -84,7 +84,7 @@ namespace LanleTor {
 				m_MouseOverHandle = true;
 				// Integer pixels per tick act as a drag threshold. At 50 px width and 100 ticks,
 				// 46 / 100 is 0, so any one-pixel move counts.
-				int td = (int) (this.Width - (2 * m_HandleMargin)) / m_TickCount;
+				int td = (this.Width - (2 * m_HandleMargin)) / m_TickCount;
 				// Steps only past the threshold and not already at a bound. Returning skips the
 				// hover update because the setter has already refreshed.
 				if(e.X < m_LastMouseX - td && m_TickPosition > 0) {

@@ -458,7 +458,7 @@ namespace ShotKeeper
 					string s = temppath1;
 					string[] parts = s.Split('\\');
 					string antmp = parts[0]+"\\";
-					tn.Text = parts[parts.Length-1] + ni.ContentSize(); ;
+					tn.Text = parts[parts.Length-1] + ni.ContentSize();
 					ni.DirName = parts[parts.Length-1];
 
 					int pi;
@@ -474,7 +474,7 @@ namespace ShotKeeper
 							niAdd.DirName = parts[pi-1];
 							niAdd.Path=antmp.Substring(0, antmp.Length-1);
 							MakeFileList(ref niAdd);
-							tnAddNode.Text = niAdd.DirName + niAdd.ContentSize(); ;
+							tnAddNode.Text = niAdd.DirName + niAdd.ContentSize();
 							tnAddNode.Tag=niAdd;
 
 							// add chwalks
