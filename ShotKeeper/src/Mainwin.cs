@@ -1591,7 +1591,7 @@ namespace ShotKeeper
 					db.Close();
 					
 
-					UpdateBindedPhotoView();
+					UpdateConnectedPhotosView();
 					Cursor.Current = Cursors.Default;
 					return true;
 				}
@@ -1867,7 +1867,7 @@ namespace ShotKeeper
 				}
 				
 				db.Close();
-				UpdateBindedPhotoView();
+				UpdateConnectedPhotosView();
 
 				Cursor.Current = Cursors.Default;
 			}
@@ -1878,7 +1878,7 @@ namespace ShotKeeper
 		/// Refreshes the connected-photos panel for the first selected photo, but only while that
 		/// panel is showing. Otherwise it just clears the list.
 		/// </summary>
-		private void UpdateBindedPhotoView()
+		private void UpdateConnectedPhotosView()
 		{
 			if (navigationPane1.SelectedPanel.Name == "navigationPanePanel2")
 			{
@@ -2420,7 +2420,7 @@ namespace ShotKeeper
 			// one.
 			if (e.m_SelectedIDs.Count == 1)
 			{
-				UpdateBindedPhotoView();
+				UpdateConnectedPhotosView();
 
 				dotNetBarManager1.GetItem("item_645").Enabled = true;
 				dotNetBarManager1.GetItem("item_1387", true).Enabled = true;
@@ -3238,7 +3238,7 @@ namespace ShotKeeper
 			if (navigationPane1.SelectedPanel.Name == "navigationPanePanel2")
 			{
 				if (photoThumbnailView1.GetSelectedItemIDs.Count == 1)			
-					UpdateBindedPhotoView();
+					UpdateConnectedPhotosView();
 			}
 		}
 
@@ -3515,7 +3515,7 @@ namespace ShotKeeper
 
 			item_2922.Enabled = false;
 
-			UpdateBindedPhotoView();
+			UpdateConnectedPhotosView();
 		}
 
 		/// <summary>
